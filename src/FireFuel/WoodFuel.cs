@@ -1,0 +1,16 @@
+using BepInEx.Bootstrap;
+using HarmonyLib;
+using UnityEngine;
+
+namespace FenvoBex.FireFuel
+{
+    /// <summary>
+    /// Kinds of wood that can serve as fire fuel.
+    /// </summary>
+    internal enum WoodFuel
+    {
+        Wood,
+        CoreWood,
+        AncientBark
+    }
+}
