@@ -18,10 +18,7 @@ using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Splatform;
-using FenvoBex.Cookbook;
 using FenvoBex.FireFuel;
-using FenvoBex.LightingSync;
-using FenvoBex.Modding;
 using FenvoBex.ResourceTracking;
 using Object = UnityEngine.Object;
 

@@ -20,7 +20,6 @@ using HarmonyLib;
 using Splatform;
 using FenvoBex.FireFuel;
 using FenvoBex.ResourceTracking;
-using FenvoBex.ResourceTracking.Tooltips;
 
 namespace FenvoBex
 {

@@ -5,7 +5,6 @@ using System.Reflection.Emit;
 using System.Text;
 using BepInEx;
 using HarmonyLib;
-using FenvoBex.AppearanceRarity;
 using UnityEngine;
 using BepInEx.Bootstrap;
 using BepInEx.Configuration;
@@ -15,10 +14,6 @@ using System.Linq;
 using BepInEx.Logging;
 using UnityEngine.UI;
 using TMPro;
-using FenvoBex.EquipmentRefinement;
-using FenvoBex.Skills;
-using FenvoBex.WorldConfiguration;
-using PrefabManager = FenvoBex.GearAppearance.PrefabManager;
 
 namespace FenvoBex
 {

@@ -7,9 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using lv.valheimMusic;
 using FenvoBex.FireFuel;
-using FenvoBex.WispMusic;
 
 namespace FenvoBex
 {
