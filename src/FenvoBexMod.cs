@@ -136,6 +136,24 @@ namespace FenvoBex
             object IEnumerator.Current { get { return jp; } }
         }
 
+        private sealed partial class ao
+        {
+            private int jo;
+            private object jp;
+            private string jq;
+            private UnityWebRequest jr;
+            public string fileName;
+            public string label;
+            public Action<AudioClip> onLoaded;
+
+            public ao(int state) { jo = state; }
+
+            void IDisposable.Dispose()
+            {
+                if (jo == -3) js();
+            }
+        }
+
         private struct SectionHeaderControls
         {
             public Button Button;

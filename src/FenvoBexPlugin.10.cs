@@ -107,6 +107,28 @@ namespace FenvoBex
             return Mathf.Clamp(BrightnessPercent == null ? 100 : BrightnessPercent.Value, 50, 200);
         }
 
+        private static string GetBrightnessText()
+        {
+            return GetBrightnessPercent() + "%";
+        }
+
+        private static float GetBrightnessSliderValue()
+        {
+            return GetBrightnessPercent();
+        }
+
+        private static void SetBrightnessFromSlider(float value)
+        {
+            int percent = Mathf.Clamp(Mathf.RoundToInt(value), 50, 200);
+            if (BrightnessPercent == null || BrightnessPercent.Value == percent)
+            {
+                return;
+            }
+
+            // A drag sends many values, so the write is deferred until the slider rests.
+            ChangePluginConfig(() => BrightnessPercent.Value = percent, deferSave: true);
+        }
+
         private static void AppendMainMenuVersion(FejdStartup fejdStartup)
         {
             if (fejdStartup?.m_versionLabel == null)

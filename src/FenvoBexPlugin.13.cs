@@ -602,7 +602,7 @@ namespace FenvoBex
 
                 float baseDrain = __instance.m_shared.m_attack.m_drawStaminaDrain;
                 if (baseDrain > 0f)
-                    __result *= entry.RefinedStamina(rank, baseDrain) / baseDrain;
+                    __result *= entry.RefinedStamina(rank, baseDrain, false) / baseDrain;
             }
         }
 

@@ -917,8 +917,8 @@ namespace FenvoBex
         {
             private static void Prefix(SE_Demister __instance)
             {
-                // The start message is cleared in every mode except Retract.
-                if (GetWisplightOutsideMistlandsBehavior() != WisplightOutsideMistlandsMode.Retract && __instance != null)
+                // The start message is cleared in every mode except LockedInPlace (the retracted ball).
+                if (GetWisplightOutsideMistlandsBehavior() != WisplightOutsideMistlandsMode.LockedInPlace && __instance != null)
                 {
                     __instance.m_startMessage = string.Empty;
                 }

@@ -679,10 +679,24 @@ namespace FenvoBex
             public int MinToolTier;
         }
 
-        private sealed class NamedAudioClip
+        private class NamedAudioClip
         {
             public string FileName;
             public AudioClip Clip;
+        }
+
+        /// <summary>
+        /// A loaded clip that passed the audible-window check; FileName is its path from the
+        /// Assets folder on.
+        /// </summary>
+        private sealed class AudioCandidate : NamedAudioClip
+        {
+            public AudioCandidate(string id, string normalizedPath, AudioClip clip, bool enabled, string groupName, string clipName,
+                float peakRms, int sampleRate, int channels, float startSeconds, float endSeconds)
+            {
+                FileName = normalizedPath;
+                Clip = clip;
+            }
         }
     }
 }

@@ -262,7 +262,7 @@ namespace FenvoBex
 
         private static bool ShouldOverrideWisplightBall(SE_Demister demister)
         {
-            return GetWisplightOutsideMistlandsBehavior() != WisplightOutsideMistlandsBehavior.VanillaAnimation &&
+            return GetWisplightOutsideMistlandsBehavior() != WisplightOutsideMistlandsMode.VanillaOrbit &&
                    IsOutsideMistlands(demister);
         }
 

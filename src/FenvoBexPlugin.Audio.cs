@@ -27,7 +27,7 @@ public partial class FenvoBexPlugin : BaseUnityPlugin
     /// and clamps values edited by hand in the file.
     /// </summary>
     internal static float GetHaldorSenseRadius() => HaldorSenseRadius is null ? 600f : Mathf.Max(0f, HaldorSenseRadius.Value);
-    internal static float GetPickaxeBedrockAudioVolume() => PickaxeBedrockCandidateLifetimeSeconds * (PickaxeBedrockAudioVolume is null ? 1f : Mathf.Clamp01(PickaxeBedrockAudioVolume.Value));
+    internal static float GetPickaxeBedrockAudioVolume() => PickaxeBedrockAudioVolume is null ? 1f : Mathf.Clamp01(PickaxeBedrockAudioVolume.Value);
     internal static int GetFlintHoeClearTargetCap() => FlintHoeClearTargetCapConfig is null ? 1 : Mathf.Max(0, FlintHoeClearTargetCapConfig.Value);
     internal static int GetBronzeHoeClearTargetCap() => BronzeHoeClearTargetCapConfig is null ? 2 : Mathf.Max(0, BronzeHoeClearTargetCapConfig.Value);
     internal static float GetPickaxeDirtOnlyRefundFraction() => PickaxeDirtOnlyRefundFraction is null ? 0.5f : Mathf.Clamp01(PickaxeDirtOnlyRefundFraction.Value);
@@ -450,8 +450,8 @@ public partial class FenvoBexPlugin : BaseUnityPlugin
 
         var filePath = matchingFiles[0];
         // AbsoluteUri turns the local path into an escaped file URI that UnityWebRequest accepts.
-        // Clips are decoded as MPEG.
-        using var request = UnityWebRequestMultimedia.GetAudioClip(new Uri(filePath).AbsoluteUri, AudioType.MPEG);
+        // The clips are .wav files, so they are decoded as WAV.
+        using var request = UnityWebRequestMultimedia.GetAudioClip(new Uri(filePath).AbsoluteUri, AudioType.WAV);
         yield return request.SendWebRequest();
 
         if (request.result != UnityWebRequest.Result.Success)
@@ -472,7 +472,7 @@ public partial class FenvoBexPlugin : BaseUnityPlugin
     }
     private static bool IsFemalePlayer(Player? player)
     {
-        return player is not null && player.GetPlayerModel() == (int)PlayerModel.Female;
+        return player is not null && player.GetPlayerModel() == FemalePlayerModelIndex;
     }
     /// <summary>
     /// Counts file names, not loaded clips. This lets the sender pick a variant even when a
@@ -767,6 +767,7 @@ public partial class FenvoBexPlugin : BaseUnityPlugin
         // Clips without a detectable audible window are rejected, which leaves
         // s_pickaxeBedrockClip null.
         var hasRelevantAudio = TryGetRelevantAudioWindow(
+            preloadedClip,
             GetClipSampleRate(preloadedClip),
             GetClipChannelCount(preloadedClip),
             out var relevantStartSeconds,
@@ -808,5 +809,54 @@ public partial class FenvoBexPlugin : BaseUnityPlugin
             relevantEndSeconds);
 
         Log?.LogInfo($"[FenvoBex] Loaded pickaxe bedrock clip candidate: {s_pickaxeBedrockClip.FileName} rms={peakRms:0.#####} window={relevantStartSeconds:0.###}s-{relevantEndSeconds:0.###}s threshold={threshold:0.#####}.");
+    }
+
+    private static bool IsPickaxeBedrockAudioEnabled() => IsFeatureEnabled(EnablePickaxeBedrockAudio);
+    private static int GetClipSampleRate(AudioClip clip) => clip.frequency;
+    private static int GetClipChannelCount(AudioClip clip) => clip.channels;
+
+    /// <summary>
+    /// Measures the clip's loudness in 10 ms windows: the audible window runs from the first to the
+    /// last window whose RMS reaches a tenth of the peak. A clip whose peak is below 0.001 counts
+    /// as silent and has no window.
+    /// </summary>
+    private static bool TryGetRelevantAudioWindow(AudioClip clip, int sampleRate, int channels, out float startSeconds, out float endSeconds, out float threshold, out float peakRms)
+    {
+        startSeconds = endSeconds = threshold = peakRms = 0f;
+        channels = Math.Max(1, channels);
+        var samples = new float[clip.samples * channels];
+        if (sampleRate <= 0 || samples.Length == 0 || !clip.GetData(samples, 0))
+        {
+            return false;
+        }
+
+        var frameCount = Math.Max(1, sampleRate / 100);
+        var windowCount = (clip.samples + frameCount - 1) / frameCount;
+        var windowRms = new float[windowCount];
+        for (var window = 0; window < windowCount; window++)
+        {
+            var first = window * frameCount * channels;
+            var last = Math.Min(samples.Length, first + frameCount * channels);
+            double sum = 0;
+            for (var i = first; i < last; i++)
+            {
+                sum += samples[i] * samples[i];
+            }
+
+            windowRms[window] = (float)Math.Sqrt(sum / Math.Max(1, last - first));
+            peakRms = Math.Max(peakRms, windowRms[window]);
+        }
+
+        if (peakRms < 0.001f)
+        {
+            return false;
+        }
+
+        var loudness = threshold = peakRms * 0.1f;
+        var firstLoud = Array.FindIndex(windowRms, rms => rms >= loudness);
+        var lastLoud = Array.FindLastIndex(windowRms, rms => rms >= loudness);
+        startSeconds = firstLoud * frameCount / (float)sampleRate;
+        endSeconds = Math.Min(clip.samples, (lastLoud + 1) * frameCount) / (float)sampleRate;
+        return true;
     }
 }

@@ -272,11 +272,11 @@ public partial class FenvoBexPlugin : BaseUnityPlugin
             }
         }
 
-        // Deferred saves only record a due time half a second ahead; FlushPendingPluginConfigSave
+        // Deferred saves only record a due time PluginConfigSaveDelaySeconds ahead; FlushPendingPluginConfigSave
         // must be polled to write them, and each new deferred change pushes the deadline back.
         if (deferSave)
         {
-            s_pluginConfigSaveDueTime = Time.realtimeSinceStartup + 0.5f;
+            s_pluginConfigSaveDueTime = Time.realtimeSinceStartup + PluginConfigSaveDelaySeconds;
             return;
         }
 

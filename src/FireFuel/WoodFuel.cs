@@ -11,6 +11,9 @@ namespace FenvoBex.FireFuel
     {
         Wood,
         CoreWood,
-        AncientBark
+        AncientBark,
+        // Tint markers for WoodFireTint only (Oak neutralises, Pine leaves untinted); never stored or sent.
+        Oak,
+        Pine
     }
 }

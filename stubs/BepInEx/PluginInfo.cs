@@ -1,0 +1,7 @@
+// Stand-in for BepInEx's PluginInfo (the BepInEx assembly, not available here).
+namespace BepInEx
+{
+    public class PluginInfo
+    {
+    }
+}

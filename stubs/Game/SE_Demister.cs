@@ -1,0 +1,30 @@
+// Stand-in for the game's SE_Demister status effect (the host game's assembly, not available here).
+using System.Runtime.CompilerServices;
+using UnityEngine;
+
+public class SE_Demister : StatusEffect
+{
+    public GameObject m_ballPrefab;
+    private GameObject m_ballInstance;
+    private Vector3 m_ballVel;
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override void Setup(Character character)
+    {
+        base.Setup(character);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override void UpdateStatusEffect(float dt)
+    {
+        base.UpdateStatusEffect(dt);
+        if (m_ballInstance == null && m_ballPrefab != null)
+        {
+            m_ballInstance = Instantiate(m_ballPrefab, m_character.GetCenterPoint(), Quaternion.identity);
+        }
+        if (m_ballInstance != null)
+        {
+            m_ballInstance.transform.position += m_ballVel * dt;
+        }
+    }
+}

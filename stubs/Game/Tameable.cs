@@ -1,0 +1,9 @@
+// Stand-in for the game's Tameable class (the host game's assembly, not available here).
+using UnityEngine;
+
+public class Tameable : MonoBehaviour
+{
+    private void Tame()
+    {
+    }
+}

@@ -1,0 +1,21 @@
+// Stand-in for the game's Vector2i grid coordinate struct (the host game's assembly, not available here).
+using System;
+
+public struct Vector2i : IEquatable<Vector2i>
+{
+    public int x;
+    public int y;
+
+    public Vector2i(int x, int y)
+    {
+        this.x = x;
+        this.y = y;
+    }
+
+    public bool Equals(Vector2i other) => x == other.x && y == other.y;
+    public override bool Equals(object obj) => obj is Vector2i other && Equals(other);
+    public override int GetHashCode() => (x * 397) ^ y;
+    public static bool operator ==(Vector2i a, Vector2i b) => a.Equals(b);
+    public static bool operator !=(Vector2i a, Vector2i b) => !a.Equals(b);
+    public override string ToString() => "(" + x + ", " + y + ")";
+}

@@ -1,0 +1,8 @@
+// Stand-in for the game's ZDOVars hash table (the host game's assembly, not available here).
+public static class ZDOVars
+{
+    public static int s_fuel = "fuel".GetStableHashCode();
+    public static int s_growStart = "GrowStart".GetStableHashCode();
+    public static int s_pickedTime = "picked_time".GetStableHashCode();
+    public static int s_randomSkillFactor = "RandomSkillFactor".GetStableHashCode();
+}

@@ -1,0 +1,6 @@
+// Stand-in for the game's ZSyncAnimation class (the host game's assembly, not available here).
+using UnityEngine;
+
+public class ZSyncAnimation : MonoBehaviour
+{
+}

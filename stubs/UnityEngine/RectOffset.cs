@@ -1,0 +1,19 @@
+// Stand-in for Unity's UnityEngine.RectOffset (the engine's assembly, not available here).
+namespace UnityEngine
+{
+    public class RectOffset
+    {
+        public RectOffset(int left, int right, int top, int bottom)
+        {
+            this.left = left;
+            this.right = right;
+            this.top = top;
+            this.bottom = bottom;
+        }
+
+        public int left { get; set; }
+        public int right { get; set; }
+        public int top { get; set; }
+        public int bottom { get; set; }
+    }
+}

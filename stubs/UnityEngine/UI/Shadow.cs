@@ -1,0 +1,14 @@
+// Stand-in for Unity UI's Shadow effect (the engine's UI package, not available here).
+namespace UnityEngine.UI
+{
+    public class Shadow : BaseMeshEffect
+    {
+        public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
+        public Vector2 effectDistance { get; set; } = new Vector2(1f, -1f);
+        public bool useGraphicAlpha { get; set; } = true;
+
+        public override void ModifyMesh(VertexHelper vh)
+        {
+        }
+    }
+}
