@@ -71,6 +71,14 @@ namespace FenvoBex
             // PatchAll applies every [HarmonyPatch] class in this assembly, including the
             // sound-attachment patches at the end of this file.
             new Harmony(PluginGuid).PatchAll();
+            // The game keeps console commands in one static table, so bbdev and bbcleanup are
+            // registered there once.
+            if (!s_developerCommandsRegistered)
+            {
+                s_developerCommandsRegistered = true;
+                new Terminal.ConsoleCommand("bbdev", "on | off | status - BB developer tools for this session", HandleDeveloperSessionCommand);
+                new Terminal.ConsoleCommand("bbcleanup", "on | status - remove developer-command markings", HandleCleanupCommand);
+            }
             // Clip loading starts after patching. Until it finishes, the clip lists stay empty and
             // the patched code plays no custom grunt or pickaxe sound.
             BeginFallDamageAudioLoad();
@@ -104,6 +112,8 @@ namespace FenvoBex
                 ClearHaldorSenseWorldState();
                 return;
             }
+            // The chat command help is shown once, as soon as a player and the chat exist.
+            ShowPinHelpOnce();
             // Turning the popup off resets its state. Turning it back on at night therefore seeds
             // the state again instead of announcing straight away.
             if (IsFeatureEnabled(EnableNightPopup, true))

@@ -166,10 +166,10 @@ namespace FenvoBex
 
                     // Real wood always wins; the substitute fuel is only used when the inventory
                     // holds none.
-                    if (inv.GetItem("Wood") != null)
+                    if (inv.GetItem("$item_wood") != null)
                         return;
 
-                    var source = inv.GetItem("RoundLog") ?? inv.GetItem("ElderBark");
+                    var source = inv.GetItem("$item_roundlog") ?? inv.GetItem("$item_elderbark");
                     if (source == null || source.m_dropPrefab == null)
                         return;
 

@@ -9,6 +9,7 @@ public class Character : MonoBehaviour
     protected SEMan m_seman;
     private int m_cachedAnimHashFrame;
     private int m_level = 1;
+    private bool m_tamed;
     private float m_maxHealth;
     private float m_currentHealth;
 
@@ -26,6 +27,12 @@ public class Character : MonoBehaviour
     public bool IsDead() => m_currentHealth <= 0f;
 
     public int GetLevel() => m_level;
+
+    public void SetLevel(int level) => m_level = level;
+
+    public bool IsTamed() => m_tamed;
+
+    public void SetTamed(bool tamed) => m_tamed = tamed;
 
     public float GetHealth() => m_currentHealth;
 

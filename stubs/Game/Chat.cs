@@ -25,8 +25,9 @@ public class Chat : Terminal
             AddString(string.Empty, text, Talker.Type.Normal);
     }
 
-    private void Awake()
+    protected override void Awake()
     {
+        base.Awake();
         m_instance = this;
     }
 

@@ -2,16 +2,14 @@
 public class Console : Terminal
 {
     private static Console m_instance;
-    private bool m_cheat;
 
     public static Console instance => m_instance;
 
     public static bool IsVisible() => m_instance != null && m_instance.m_chatWindow != null && m_instance.m_chatWindow.gameObject.activeInHierarchy;
 
-    public bool IsCheatsEnabled() => m_cheat;
-
-    private void Awake()
+    protected override void Awake()
     {
+        base.Awake();
         m_instance = this;
     }
 

@@ -13,6 +13,8 @@ public class Container : MonoBehaviour
         m_nview = GetComponent<ZNetView>();
     }
 
+    public Inventory GetInventory() => m_inventory;
+
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     private void AddDefaultItems()
     {

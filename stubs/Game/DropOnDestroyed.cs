@@ -5,6 +5,12 @@ public class DropOnDestroyed : MonoBehaviour
 {
     public DropTable m_dropWhenDestroyed = new DropTable();
 
+    private void Awake()
+    {
+        Destructible destructible = GetComponent<Destructible>();
+        if (destructible != null) destructible.m_onDestroyed += OnDestroyed;
+    }
+
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     private void OnDestroyed()
     {

@@ -11,10 +11,33 @@ public class Fireplace : MonoBehaviour
     public GameObject m_enabledObjectHigh;
 
     private ZNetView m_nview;
+    private float m_lastUpdate;
 
     private void Awake()
     {
         m_nview = GetComponent<ZNetView>();
+        if (m_nview == null || m_nview.GetZDO() == null) return;
+        m_nview.Register("RPC_AddFuel", RPC_AddFuel);
+        m_lastUpdate = Time.time;
+        InvokeRepeating("UpdateFireplace", 0f, 2f);
+    }
+
+    private void RPC_AddFuel(long sender)
+    {
+        if (!m_nview.IsOwner()) return;
+        float fuel = m_nview.GetZDO().GetFloat(ZDOVars.s_fuel, 0f);
+        if (Mathf.CeilToInt(fuel) >= m_maxFuel) return;
+        m_nview.GetZDO().Set(ZDOVars.s_fuel, Mathf.Clamp(fuel + 1f, 0f, m_maxFuel));
+        UpdateState();
+    }
+
+    private void UpdateFireplace()
+    {
+        if (!m_nview.IsValid()) return;
+        float fuel = m_nview.GetZDO().GetFloat(ZDOVars.s_fuel, 0f);
+        if (m_nview.IsOwner() && m_secPerFuel > 0f && fuel > 0f) m_nview.GetZDO().Set(ZDOVars.s_fuel, Mathf.Max(0f, fuel - (Time.time - m_lastUpdate) / m_secPerFuel));
+        m_lastUpdate = Time.time;
+        UpdateState();
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -22,6 +22,7 @@ public class Humanoid : Character
         if (m_rightItem != null) UnequipItem(m_rightItem, false);
         m_rightItem = item;
         item.m_equipped = true;
+        SetPlaceMode(item.m_shared.m_buildPieces);
         return true;
     }
 
@@ -31,10 +32,17 @@ public class Humanoid : Character
         if (item == null || item != m_rightItem) return;
         m_rightItem = null;
         item.m_equipped = false;
+        SetPlaceMode(null);
         ResetLoadedWeapon();
     }
 
-    protected virtual void ResetLoadedWeapon()
+    protected virtual void SetPlaceMode(PieceTable buildPieces)
+    {
+    }
+
+    public virtual bool IsWeaponLoaded() => false;
+
+    public virtual void ResetLoadedWeapon()
     {
     }
 
@@ -43,7 +51,7 @@ public class Humanoid : Character
     {
         ItemDrop.ItemData weapon = m_rightItem;
         if (weapon == null) return false;
-        Attack attack = secondaryAttack ? weapon.m_shared.m_secondaryAttack : weapon.m_shared.m_attack;
+        Attack attack = (secondaryAttack ? weapon.m_shared.m_secondaryAttack : weapon.m_shared.m_attack)?.Clone();
         return attack != null && attack.Start(this, null, null, null, null, weapon, null, 0f, 0f);
     }
 
@@ -55,6 +63,20 @@ public class Humanoid : Character
         if (!m_inventory.AddItem(drop.m_itemData)) return false;
         Destroy(go);
         return true;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void UseItem(Inventory inventory, ItemDrop.ItemData item, bool fromInventoryGui)
+    {
+        if (item == null || item.m_shared.m_itemType != ItemDrop.ItemData.ItemType.Consumable) return;
+        if (!ConsumeItem(inventory ?? m_inventory, item)) return;
+        GetComponentInChildren<Animator>()?.SetTrigger("eat");
+        SetUseHandVisual(item.m_dropPrefab, 2f);
+    }
+
+    public virtual bool ConsumeItem(Inventory inventory, ItemDrop.ItemData item, bool checkWorldLevel = false)
+    {
+        return inventory.RemoveOneItem(item);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -6,6 +6,8 @@ using UnityEngine;
 public class Inventory
 {
     private List<ItemDrop.ItemData> m_inventory = new List<ItemDrop.ItemData>();
+    private int m_width = 8;
+    private int m_height = 4;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool AddItem(ItemDrop.ItemData item)
@@ -31,7 +33,13 @@ public class Inventory
     public ItemDrop.ItemData AddItem(string name, int stack, int quality, int variant, long crafterID, string crafterName,
         Vector2i position, bool pickedUp, bool equipped, bool worldLevelBased)
     {
-        return null;
+        GameObject prefab = ObjectDB.instance != null ? ObjectDB.instance.GetItemPrefab(name) : null;
+        if (prefab == null) return null;
+        ItemDrop.ItemData item = prefab.GetComponent<ItemDrop>().m_itemData.Clone();
+        item.m_dropPrefab = prefab;
+        item.m_stack = stack;
+        item.m_quality = quality;
+        return AddItem(item) ? item : null;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -47,7 +55,17 @@ public class Inventory
         int variant, long crafterID, string crafterName, Dictionary<string, string> customData, int worldLevel,
         bool pickedUp, bool pickedUpRecently, bool loadingFromSave)
     {
-        return null;
+        GameObject prefab = ObjectDB.instance != null ? ObjectDB.instance.GetItemPrefab(name) : null;
+        if (prefab == null) return null;
+        ItemDrop.ItemData item = prefab.GetComponent<ItemDrop>().m_itemData.Clone();
+        item.m_dropPrefab = prefab;
+        item.m_stack = stack;
+        item.m_durability = durability;
+        item.m_equipped = equipped;
+        item.m_quality = quality;
+        item.m_worldLevel = worldLevel;
+        item.m_customData = customData;
+        return AddItem(item, stack, pos.x, pos.y, true) ? item : null;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -88,12 +106,52 @@ public class Inventory
     [MethodImpl(MethodImplOptions.NoInlining)]
     public int GetEmptySlots()
     {
-        return 0;
+        return m_width * m_height - m_inventory.Count;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Save(ZPackage pkg)
     {
+        pkg.Write(m_inventory.Count);
+        foreach (ItemDrop.ItemData item in m_inventory)
+        {
+            pkg.Write(item.m_dropPrefab != null ? item.m_dropPrefab.name : "");
+            pkg.Write(item.m_stack);
+            pkg.Write(item.m_durability);
+            pkg.Write(item.m_equipped);
+            pkg.Write(item.m_quality);
+            pkg.Write(item.m_customData.Count);
+            foreach (KeyValuePair<string, string> pair in item.m_customData)
+            {
+                pkg.Write(pair.Key);
+                pkg.Write(pair.Value);
+            }
+            pkg.Write(item.m_worldLevel);
+        }
+    }
+
+    public void Load(ZPackage pkg)
+    {
+        m_inventory.Clear();
+        int count = pkg.ReadInt();
+        for (int i = 0; i < count; i++)
+        {
+            string name = pkg.ReadString();
+            int stack = pkg.ReadInt();
+            float durability = pkg.ReadSingle();
+            bool equipped = pkg.ReadBool();
+            int quality = pkg.ReadInt();
+            var customData = new Dictionary<string, string>();
+            for (int data = pkg.ReadInt(); data > 0; data--)
+            {
+                customData[pkg.ReadString()] = pkg.ReadString();
+            }
+            int worldLevel = pkg.ReadInt();
+            if (name != "")
+            {
+                AddItem(name, stack, durability, default(Vector2i), equipped, quality, 0, 0L, "", customData, worldLevel, false, false, true);
+            }
+        }
     }
 
     public List<ItemDrop.ItemData> GetAllItems() => m_inventory;

@@ -109,8 +109,15 @@ public class InventoryGui : MonoBehaviour
         {
             recipes.AddRange(ObjectDB.instance.m_recipes);
         }
+        if (Player.m_localPlayer != null && Player.m_localPlayer.TryGetUniqueKeyValue("sortcraft", out string sort) && sort == "Name")
+        {
+            recipes.Sort((a, b) => string.Compare(RecipeName(a), RecipeName(b), System.StringComparison.CurrentCulture));
+        }
         UpdateRecipeList(recipes);
     }
+
+    private static string RecipeName(Recipe recipe) =>
+        recipe != null && recipe.m_item != null ? Localization.instance.Localize(recipe.m_item.m_itemData.m_shared.m_name) : "";
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void UpdateRecipeList(List<Recipe> recipes)
@@ -244,7 +251,9 @@ public class InventoryGui : MonoBehaviour
         }
         if (m_craftUpgradeItem != null)
         {
-            m_craftUpgradeItem.m_quality = quality;
+            player.UnequipItem(m_craftUpgradeItem, false);
+            player.GetInventory().RemoveItem(m_craftUpgradeItem);
+            player.GetInventory().AddItem(m_craftRecipe.m_item.gameObject.name, 1, quality, 0, player.GetPlayerID(), player.GetPlayerName(), new Vector2i(-1, -1), false, false, true);
         }
         else
         {

@@ -42,7 +42,6 @@ public class ItemDrop : MonoBehaviour
         public int m_stack = 1;
         public float m_durability = 100f;
         public int m_quality = 1;
-        public int m_variant;
         public int m_worldLevel;
         public bool m_equipped;
         public GameObject m_dropPrefab;

@@ -3,7 +3,7 @@ using UnityEngine;
 
 public class MineRock5 : MonoBehaviour
 {
-    public float m_health = 1f;
+    private float m_health = 1f;
     public DropTable m_dropItems = new DropTable();
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

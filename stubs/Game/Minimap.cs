@@ -63,6 +63,10 @@ public class Minimap : MonoBehaviour
         {
             m_mode = m_mode == MapMode.Large ? MapMode.Small : MapMode.Large;
         }
+        if (Player.m_localPlayer != null && m_biomeNameSmall != null)
+        {
+            m_biomeNameSmall.text = Localization.instance.Localize("$biome_" + Player.m_localPlayer.GetCurrentBiome().ToString().ToLower());
+        }
     }
 
     public static bool IsOpen() => instance != null && instance.m_mode == MapMode.Large;

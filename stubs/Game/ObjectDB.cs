@@ -39,6 +39,8 @@ public class ObjectDB : MonoBehaviour
         }
     }
 
+    public StatusEffect GetStatusEffect(int nameHash) => m_StatusEffects.Find(se => se != null && se.NameHash() == nameHash);
+
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public GameObject GetItemPrefab(string name)
     {

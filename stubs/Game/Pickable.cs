@@ -15,6 +15,19 @@ public class Pickable : MonoBehaviour
         return GetHoverName();
     }
 
+    public bool Interact(Humanoid character, bool repeat, bool alt)
+    {
+        if (m_picked) return false;
+        SetPicked(true);
+        return true;
+    }
+
+    private void SetPicked(bool picked)
+    {
+        m_picked = picked;
+        m_pickedTime = picked ? ZNet.instance.GetTime().Ticks : 0L;
+    }
+
     public string GetHoverName()
     {
         return Utils.GetPrefabName(gameObject);

@@ -16,7 +16,7 @@ public class Piece : MonoBehaviour
         public bool m_recover = true;
         public bool m_upgraderResource;
 
-        public int GetAmount(int qualityLevel) => qualityLevel <= 1 ? m_amount : (qualityLevel - 1) * m_amountPerLevel;
+        public int GetAmount(int qualityLevel) => qualityLevel <= 1 || m_upgraderResource ? m_amount : (qualityLevel - 1) * m_amountPerLevel;
     }
 
     public string m_name = "";

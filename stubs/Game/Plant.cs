@@ -9,6 +9,16 @@ public class Plant : MonoBehaviour
     public float m_growTimeMax = 10f;
 
     private Status m_status;
+    private ZNetView m_nview;
+
+    private void Awake()
+    {
+        m_nview = GetComponent<ZNetView>();
+        if (m_nview != null && m_nview.IsValid() && m_nview.GetZDO().GetLong(ZDOVars.s_plantTime, 0L) == 0L)
+        {
+            m_nview.GetZDO().Set(ZDOVars.s_plantTime, ZNet.instance.GetTime().Ticks);
+        }
+    }
 
     public Status GetStatus()
     {

@@ -9,8 +9,7 @@ public class Player : Humanoid
     public static bool m_debugMode;
 
     public Dictionary<string, string> m_customData = new Dictionary<string, string>();
-    public float m_maxStamina = 50f;
-    public float m_maxEitr;
+    private float m_maxStamina = 50f;
 
     private long m_playerID;
     private string m_playerName = "";
@@ -29,6 +28,7 @@ public class Player : Humanoid
     private CraftingStation m_currentStation;
     private readonly Dictionary<string, string> m_uniqueKeyValues = new Dictionary<string, string>();
     private readonly List<string> m_knownTexts = new List<string>();
+    private readonly HashSet<string> m_knownRecipes = new HashSet<string>();
 
     private GameObject m_placementGhost;
     private StatusEffect m_guardianSE;
@@ -50,6 +50,12 @@ public class Player : Humanoid
 
     public long GetPlayerID() => m_playerID;
 
+    public void SetPlayerID(long playerID, string name)
+    {
+        m_playerID = playerID;
+        m_playerName = name;
+    }
+
     public string GetPlayerName() => m_playerName;
 
     public int GetPlayerModel() => m_modelIndex;
@@ -59,6 +65,18 @@ public class Player : Humanoid
     public bool IsAttached() => m_attached;
 
     public Transform GetAttachPoint() => m_attachPoint;
+
+    public void AttachStart(Transform attachPoint, GameObject colliderRoot, bool hideWeapons, bool isBed, bool onShip, string attachAnimation, Vector3 detachOffset, Transform cameraPos = null)
+    {
+        m_attached = true;
+        m_attachPoint = attachPoint;
+    }
+
+    public void AttachStop()
+    {
+        m_attached = false;
+        m_attachPoint = null;
+    }
 
     public override void UseStamina(float stamina)
     {
@@ -71,6 +89,8 @@ public class Player : Humanoid
     }
 
     public override bool HaveStamina(float amount = 0f) => m_stamina >= amount;
+
+    public float GetStamina() => m_stamina;
 
     public bool TryUseEitr(float eitr)
     {
@@ -114,6 +134,12 @@ public class Player : Humanoid
 
     public PieceTable GetBuildTool() => m_buildPieces;
 
+    protected override void SetPlaceMode(PieceTable buildPieces)
+    {
+        m_buildPieces = buildPieces;
+        if (m_buildPieces != null) m_buildPieces.UpdateAvailable(m_knownRecipes, this, false, m_noPlacementCost);
+    }
+
     public List<Piece> GetBuildPieces() => m_buildPieces != null ? m_buildPieces.m_availablePieces : null;
 
     public Piece GetSelectedPiece() => m_selectedPiece;
@@ -121,6 +147,8 @@ public class Player : Humanoid
     public void SetSelectedPiece(Piece piece) => m_selectedPiece = piece;
 
     public CraftingStation GetCurrentCraftingStation() => m_currentStation;
+
+    public void SetCraftingStation(CraftingStation station) => m_currentStation = station;
 
     public bool HaveRequirements(Recipe recipe, bool discover, int qualityLevel, int amount = 1)
     {
@@ -186,13 +214,13 @@ public class Player : Humanoid
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public bool IsWeaponLoaded()
+    public override bool IsWeaponLoaded()
     {
         return m_weaponLoaded != null;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    protected override void ResetLoadedWeapon()
+    public override void ResetLoadedWeapon()
     {
         SetWeaponLoaded(null);
         CancelReloadAction();
@@ -208,7 +236,7 @@ public class Player : Humanoid
     public bool ActivateGuardianPower()
     {
         if (m_guardianSE == null) return false;
-        m_guardianSE.Setup(this);
+        m_seman.AddStatusEffect(m_guardianSE, true);
         return true;
     }
 
@@ -225,6 +253,7 @@ public class Player : Humanoid
         GameObject placed = Instantiate(piece.gameObject, pos, rot);
         if (!m_noPlacementCost) ConsumeResources(piece.m_resources, 0);
         placed.GetComponent<Piece>().SetCreator(m_playerID);
+        placed.GetComponent<Piece>().OnPlaced();
         return true;
     }
 
@@ -264,7 +293,7 @@ public class Player : Humanoid
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public bool ConsumeItem(Inventory inventory, ItemDrop.ItemData item, bool checkWorldLevel = false)
+    public override bool ConsumeItem(Inventory inventory, ItemDrop.ItemData item, bool checkWorldLevel = false)
     {
         if (item == null || item.m_shared.m_itemType != ItemDrop.ItemData.ItemType.Consumable) return false;
         return inventory.RemoveOneItem(item);

@@ -7,12 +7,20 @@ public class Projectile : MonoBehaviour
     public HitData.DamageTypes m_damage;
     public bool m_respawnItemOnHit;
     public ItemDrop.ItemData m_spawnItem;
+    public GameObject m_spawnOnHit;
     private Character m_owner;
     private ItemDrop.ItemData m_weapon;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void Awake()
     {
+    }
+
+    public void Setup(Character owner, Vector3 velocity, float hitNoise, HitData hitData, ItemDrop.ItemData item, ItemDrop.ItemData ammo)
+    {
+        m_owner = owner;
+        m_weapon = item;
+        if (m_respawnItemOnHit) m_spawnItem = item;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -28,6 +36,10 @@ public class Projectile : MonoBehaviour
         if (m_respawnItemOnHit && m_spawnItem != null)
         {
             ItemDrop.DropItem(m_spawnItem, 0, transform.position, transform.rotation);
+        }
+        if (m_spawnOnHit != null)
+        {
+            Instantiate(m_spawnOnHit, transform.position, Quaternion.identity);
         }
     }
 }

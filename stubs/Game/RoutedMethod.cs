@@ -6,6 +6,18 @@ public interface RoutedMethodBase
     void Invoke(long rpc, ZPackage pkg);
 }
 
+public class RoutedMethod : RoutedMethodBase
+{
+    private readonly Action<long> m_action;
+
+    public RoutedMethod(Action<long> action)
+    {
+        m_action = action;
+    }
+
+    public void Invoke(long rpc, ZPackage pkg) => m_action(rpc);
+}
+
 public class RoutedMethod<T> : RoutedMethodBase
 {
     private readonly Action<long, T> m_action;

@@ -16,5 +16,9 @@ public class SE_Cozy : SE_Stats
     public override void UpdateStatusEffect(float dt)
     {
         base.UpdateStatusEffect(dt);
+        if (m_time > m_delay && m_character != null)
+        {
+            m_character.GetSEMan().AddStatusEffect(m_statusEffect.GetStableHashCode(), true);
+        }
     }
 }

@@ -13,6 +13,10 @@ public class StatusEffect : ScriptableObject
 
     public float GetDuration() => m_time;
 
+    public void ResetTime() => m_time = 0f;
+
+    public StatusEffect Clone() => Instantiate(this);
+
     [MethodImpl(MethodImplOptions.NoInlining)]
     public virtual void Setup(Character character)
     {

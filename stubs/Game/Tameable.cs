@@ -5,5 +5,8 @@ public class Tameable : MonoBehaviour
 {
     private void Tame()
     {
+        Character character = GetComponent<Character>();
+        if (character != null)
+            character.SetTamed(true);
     }
 }

@@ -29,6 +29,12 @@ public class TerrainOp : MonoBehaviour
     public Settings m_settings = new Settings();
     public EffectList m_onPlacedEffect = new EffectList();
 
+    private void Awake()
+    {
+        OnPlaced();
+        Destroy(gameObject);
+    }
+
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     private void OnPlaced()
     {

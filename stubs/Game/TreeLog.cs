@@ -3,7 +3,7 @@ using UnityEngine;
 
 public class TreeLog : MonoBehaviour
 {
-    public float m_health = 1f;
+    private float m_health = 1f;
     public int m_minToolTier;
     public EffectList m_hitEffect = new EffectList();
     public EffectList m_destroyedEffect = new EffectList();

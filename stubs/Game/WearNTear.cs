@@ -10,7 +10,7 @@ public class WearNTear : MonoBehaviour
     private static readonly List<WearNTear> s_allInstances = new List<WearNTear>();
 
     public bool m_supports = true;
-    public float m_health = 100f;
+    private float m_health = 100f;
     public int m_minToolTier;
     public EffectList m_hitEffect = new EffectList();
     public EffectList m_destroyedEffect = new EffectList();
@@ -30,7 +30,7 @@ public class WearNTear : MonoBehaviour
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void Damage(HitData hit)
     {
-        if (m_health <= 0f || hit.m_toolTier < m_minToolTier) return;
+        if (m_health <= 0f || hit.m_damage.GetTotalDamage() <= 0f || hit.m_toolTier < m_minToolTier) return;
         m_hitEffect.Create(hit.m_point, Quaternion.identity, transform, 1f, -1);
         m_health -= hit.m_damage.GetTotalDamage();
         if (m_health <= 0f) Destroy(hit, false);

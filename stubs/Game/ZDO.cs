@@ -30,29 +30,29 @@ public class ZDO
     public int GetPrefab() => m_prefab;
     public void SetPrefab(int prefab) => m_prefab = prefab;
     public Vector3 GetPosition() => m_position;
-    public void SetPosition(Vector3 position) => m_position = position;
 
     public long GetOwner() => m_owner;
     public void SetOwner(long owner) => m_owner = owner;
     public bool IsOwner() => m_owner == ZDOMan.GetSessionID();
 
-    private void Changed() => DataRevision++;
-
     public void Set(string name, float value) => Set(name.GetStableHashCode(), value);
-    public void Set(int hash, float value) { m_floats[hash] = value; Changed(); }
-    public void Set(string name, int value) => Set(name.GetStableHashCode(), value);
-    public void Set(int hash, int value) { m_ints[hash] = value; Changed(); }
+    public void Set(int hash, float value) { m_floats[hash] = value; IncreaseDataRevision(); }
     public void Set(string name, long value) => Set(name.GetStableHashCode(), value);
-    public void Set(int hash, long value) { m_longs[hash] = value; Changed(); }
+    public void Set(int hash, long value) { m_longs[hash] = value; IncreaseDataRevision(); }
     public void Set(string name, string value) => Set(name.GetStableHashCode(), value);
-    public void Set(int hash, string value) { m_strings[hash] = value; Changed(); }
-    public void Set(string name, bool value) => Set(name.GetStableHashCode(), value ? 1 : 0);
-    public void Set(int hash, bool value) => Set(hash, value ? 1 : 0);
+    public void Set(int hash, string value) { m_strings[hash] = value; IncreaseDataRevision(); }
+    public void Set(string name, bool value) => Set(name.GetStableHashCode(), value);
+    public void Set(int hash, bool value) { m_ints[hash] = value ? 1 : 0; IncreaseDataRevision(); }
+
+    public void RemoveInt(int hash)
+    {
+        if (m_ints.Remove(hash)) IncreaseDataRevision();
+    }
+
+    public void IncreaseDataRevision() => DataRevision++;
 
     public float GetFloat(string name, float defaultValue = 0f) => GetFloat(name.GetStableHashCode(), defaultValue);
     public float GetFloat(int hash, float defaultValue = 0f) => m_floats.TryGetValue(hash, out float value) ? value : defaultValue;
-    public int GetInt(string name, int defaultValue = 0) => GetInt(name.GetStableHashCode(), defaultValue);
-    public int GetInt(int hash, int defaultValue = 0) => m_ints.TryGetValue(hash, out int value) ? value : defaultValue;
     public long GetLong(string name, long defaultValue = 0L) => GetLong(name.GetStableHashCode(), defaultValue);
     public long GetLong(int hash, long defaultValue = 0L) => m_longs.TryGetValue(hash, out long value) ? value : defaultValue;
     public string GetString(string name, string defaultValue = "") => GetString(name.GetStableHashCode(), defaultValue);

@@ -4,5 +4,7 @@ public static class ZDOVars
     public static int s_fuel = "fuel".GetStableHashCode();
     public static int s_growStart = "GrowStart".GetStableHashCode();
     public static int s_pickedTime = "picked_time".GetStableHashCode();
+    public static int s_plantTime = "plantTime".GetStableHashCode();
     public static int s_randomSkillFactor = "RandomSkillFactor".GetStableHashCode();
+    public static int s_cheated = "cheated".GetStableHashCode();
 }

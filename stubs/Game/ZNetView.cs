@@ -58,6 +58,11 @@ public class ZNetView : MonoBehaviour
         m_zdo = null;
     }
 
+    public void Register(string name, Action<long> f)
+    {
+        m_functions.Add(name.GetStableHashCode(), new RoutedMethod(f));
+    }
+
     public void Register<T>(string name, Action<long, T> f)
     {
         m_functions.Add(name.GetStableHashCode(), new RoutedMethod<T>(f));

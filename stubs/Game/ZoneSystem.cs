@@ -8,12 +8,14 @@ public class ZoneSystem : MonoBehaviour
     public class ZoneLocation
     {
         public string m_prefabName = "";
+        public bool m_iconPlaced;
     }
 
     public struct LocationInstance
     {
         public ZoneLocation m_location;
         public Vector3 m_position;
+        public bool m_placed;
     }
 
     private const float c_zoneSize = 64f;
@@ -58,7 +60,7 @@ public class ZoneSystem : MonoBehaviour
     {
         foreach (LocationInstance location in m_locationInstances.Values)
         {
-            if (location.m_location != null) icons[location.m_position] = location.m_location.m_prefabName;
+            if (location.m_location != null && location.m_location.m_iconPlaced && location.m_placed) icons[location.m_position] = location.m_location.m_prefabName;
         }
     }
 }

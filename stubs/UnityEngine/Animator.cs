@@ -47,6 +47,21 @@ namespace UnityEngine
             return unchecked((int)~crc);
         }
 
+        /// Stand-in only: a layer of the controller asset with its states; the layer starts in its first state.
+        public void AddLayer(string name, params string[] states)
+        {
+            var layer = new Layer { Name = name };
+            layer.States.AddRange(states);
+            m_layers.Add(layer);
+            Play(StringToHash(states[0]), m_layers.Count - 1, 0f);
+        }
+
+        /// The controller's transitions on a trigger: each layer that has a state of that name enters it.
+        public void SetTrigger(string name)
+        {
+            for (int i = 0; i < m_layers.Count; i++) Play(StringToHash(name), i, 0f);
+        }
+
         public void SetBool(string name, bool value) => m_bools[StringToHash(name)] = value;
         public bool GetBool(string name) => m_bools.TryGetValue(StringToHash(name), out bool value) && value;
 

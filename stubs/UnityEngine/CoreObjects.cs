@@ -49,17 +49,8 @@ namespace UnityEngine
             (T)Cloner.Clone(original, parent, worldPositionStays);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             Instantiate(original, position, rotation, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            T clone = (T)Cloner.Clone(original, parent, true);
-            Transform t = clone is GameObject go ? go.transform : (clone as Component)?.transform;
-            if (t != null)
-            {
-                t.position = position;
-                t.rotation = rotation;
-            }
-            return clone;
-        }
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
+            (T)Cloner.Clone(original, parent, true, position, rotation);
 
         public static T[] FindObjectsByType<T>(FindObjectsInactive inactive, FindObjectsSortMode sort) where T : Object =>
             EngineLoop.AllObjects(inactive == FindObjectsInactive.Include).OfType<T>().ToArray();
@@ -268,7 +259,7 @@ namespace UnityEngine
     /// the copied hierarchy pointed at the copies and plain serializable data copied deep.
     internal static class Cloner
     {
-        public static Object Clone(Object original, Transform parent, bool worldPositionStays)
+        public static Object Clone(Object original, Transform parent, bool worldPositionStays, Vector3? position = null, Quaternion? rotation = null)
         {
             if (!original) throw new ArgumentException("The Object you want to instantiate is null.");
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
@@ -291,8 +282,8 @@ namespace UnityEngine
             cloneRoot.transform.SetParent(parent, false);
             if (worldPositionStays || parent == null)
             {
-                cloneRoot.transform.position = sourceTransform.position;
-                cloneRoot.transform.rotation = sourceTransform.rotation;
+                cloneRoot.transform.position = position ?? sourceTransform.position;
+                cloneRoot.transform.rotation = rotation ?? sourceTransform.rotation;
             }
             EngineLoop.Activate(cloneRoot);
             return (Object)map[original];

@@ -12,6 +12,12 @@ namespace UnityEngine.PostProcessing
 
         public ColorGradingModel model { get; internal set; }
 
+        public void Init(PostProcessingContext pcontext, ColorGradingModel pmodel)
+        {
+            context = pcontext;
+            model = pmodel;
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void GenerateLut()
         {
