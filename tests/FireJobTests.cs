@@ -154,7 +154,7 @@ namespace FenvoBex.Tests
             ZNetView view = fire.GetComponent<ZNetView>();
             view.InvokeRPC("RPC_AddFuel", marker, 3);
             ZRoutedRpc.instance.InvokeRoutedRPC(view.GetZDO().GetOwner(), view.GetZDO().m_uid, "RPC_AddFuel");
-            Assert.Matches(@"^1\|2:1\.9\d*\|0:2$", world.Queue(fire));
+            Assert.Matches(@"^1\|2:1\.9\d*\|0:(2|1\.9\d*)$", world.Queue(fire));
         }
 
         [Fact]

@@ -134,12 +134,12 @@ namespace FenvoBex.Tests
             Assert.Equal(new[] { false, true, true }, flintTargets.Select(t => (bool)t));
 
             world.Equip(player, "HoeBronze");
-            bronzeCap.Value = 3;
+            bronzeCap.Value = 1;
             try
             {
                 world.Place(player, "mud_road_v2_clear", Vector3.zero);
                 EngineLoop.Step();
-                Assert.Equal(new[] { false, false, false }, flintTargets.Select(t => (bool)t));
+                Assert.Equal(new[] { false, false, true }, flintTargets.Select(t => (bool)t));
             }
             finally
             {

@@ -479,6 +479,11 @@ namespace FenvoBex.Tests
             private readonly ZDOMan m_zdoMan = ZDOMan.instance;
             private readonly ZRoutedRpc m_routedRpc = ZRoutedRpc.instance;
 
+            public Scene()
+            {
+                Assert.NotNull(PluginHost.Plugin);
+            }
+
             public GameObject Make(string name, params Type[] components)
             {
                 var go = new GameObject(name, components);

@@ -30,7 +30,10 @@ public class Player : Humanoid
     private readonly List<string> m_knownTexts = new List<string>();
     private readonly HashSet<string> m_knownRecipes = new HashSet<string>();
 
+    private enum PlacementStatus { Valid, Invalid, MoreSpace }
+
     private GameObject m_placementGhost;
+    private PlacementStatus m_placementStatus;
     private StatusEffect m_guardianSE;
     private ItemDrop.ItemData m_weaponLoaded;
     private bool m_reloadActionQueued;
@@ -39,6 +42,7 @@ public class Player : Humanoid
     private bool m_distantTeleport;
     private float m_teleportTimer;
     private Vector3 m_teleportTargetPos;
+    private Quaternion m_teleportTargetRot;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     protected override void Awake()
@@ -244,6 +248,8 @@ public class Player : Humanoid
     private bool TryPlacePiece(Piece piece)
     {
         if (piece == null || m_placementGhost == null) return false;
+        UpdatePlacementGhost(true);
+        if (m_placementStatus != PlacementStatus.Valid) return false;
         return PlacePiece(piece, m_placementGhost.transform.position, m_placementGhost.transform.rotation, true);
     }
 
@@ -261,9 +267,18 @@ public class Player : Humanoid
     private void UpdatePlacementGhost(bool flashGuardStone)
     {
         if (m_placementGhost == null) return;
-        WearNTear surface = m_placementGhost.GetComponent<WearNTear>();
-        bool supported = surface != null && surface.m_supports;
-        m_placementGhost.SetActive(supported || surface == null);
+        m_placementStatus = PlacementStatus.Valid;
+        WearNTear surface = null;
+        foreach (WearNTear piece in FindObjectsOfType<WearNTear>())
+        {
+            if (piece.gameObject != m_placementGhost && Vector3.Distance(piece.transform.position, m_placementGhost.transform.position) <= 1f) surface = piece;
+        }
+        if (surface != null && !surface.m_supports) m_placementStatus = PlacementStatus.Invalid;
+        Piece ghostPiece = m_placementGhost.GetComponent<Piece>();
+        if (ghostPiece == null) return;
+        if (ghostPiece.m_noInWater && ZoneSystem.instance != null && m_placementGhost.transform.position.y < ZoneSystem.instance.m_waterLevel) m_placementStatus = PlacementStatus.Invalid;
+        StationExtension extension = m_placementGhost.GetComponent<StationExtension>();
+        if (extension != null && extension.OtherExtensionInRange(ghostPiece.m_spaceRequirement)) m_placementStatus = PlacementStatus.MoreSpace;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -283,13 +298,29 @@ public class Player : Humanoid
     {
         if (!m_teleporting) return;
         m_teleportTimer += dt;
-        if (m_teleportTimer > 2f)
-        {
-            transform.position = m_teleportTargetPos;
-            m_teleporting = false;
-            m_distantTeleport = false;
-            m_teleportTimer = 0f;
-        }
+        if (m_teleportTimer <= 2f) return;
+        transform.position = m_teleportTargetPos;
+        transform.rotation = m_teleportTargetRot;
+        if ((m_distantTeleport && m_teleportTimer <= 8f) || !ZNetScene.instance.IsAreaReady(m_teleportTargetPos)) return;
+        m_teleporting = false;
+        m_teleportTimer = 0f;
+        ResetCloth();
+    }
+
+    public bool TeleportTo(Vector3 pos, Quaternion rot, bool distantTeleport)
+    {
+        if (m_teleporting) return false;
+        m_teleporting = true;
+        m_distantTeleport = distantTeleport;
+        m_teleportTimer = 0f;
+        m_teleportTargetPos = pos;
+        m_teleportTargetRot = rot;
+        return true;
+    }
+
+    private void Update()
+    {
+        UpdateTeleport(Time.deltaTime);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -5,6 +5,9 @@ using UnityEngine;
 public class SE_Demister : StatusEffect
 {
     public GameObject m_ballPrefab;
+    public Vector3 m_offset = new Vector3(0f, 2f, 0f);
+    public float m_ballAcceleration = 4f;
+    public float m_ballFriction = 0.1f;
     private GameObject m_ballInstance;
     private Vector3 m_ballVel;
 
@@ -24,6 +27,9 @@ public class SE_Demister : StatusEffect
         }
         if (m_ballInstance != null)
         {
+            Vector3 target = m_character.transform.position + m_character.transform.TransformVector(m_offset);
+            m_ballVel += (target - m_ballInstance.transform.position) * m_ballAcceleration * dt;
+            m_ballVel -= m_ballVel * m_ballFriction * dt;
             m_ballInstance.transform.position += m_ballVel * dt;
         }
     }

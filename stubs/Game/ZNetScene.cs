@@ -89,23 +89,21 @@ public class ZNetScene : MonoBehaviour
     {
         var keep = new HashSet<ZDO>(currentNearObjects);
         keep.UnionWith(currentDistantObjects);
-        var removed = new List<ZDO>();
-        foreach (KeyValuePair<ZDO, ZNetView> pair in m_instances)
+        var removed = new List<ZNetView>();
+        foreach (ZNetView view in m_instances.Values)
         {
-            if (!keep.Contains(pair.Key))
+            if (!keep.Contains(view.GetZDO()))
             {
-                removed.Add(pair.Key);
-                if (pair.Value)
-                {
-                    pair.Value.ResetZDO();
-                    Object.Destroy(pair.Value.gameObject);
-                }
+                removed.Add(view);
             }
         }
-        foreach (ZDO zdo in removed)
+        foreach (ZNetView view in removed)
         {
-            m_instances.Remove(zdo);
+            ZDO zdo = view.GetZDO();
+            view.ResetZDO();
+            Object.Destroy(view.gameObject);
             zdo.Created = false;
+            m_instances.Remove(zdo);
         }
     }
 }

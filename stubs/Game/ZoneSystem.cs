@@ -22,6 +22,7 @@ public class ZoneSystem : MonoBehaviour
     private const int c_activeArea = 2;
     private static ZoneSystem m_instance;
 
+    public float m_waterLevel = 30f;
     public Dictionary<Vector2s, LocationInstance> m_locationInstances = new Dictionary<Vector2s, LocationInstance>();
 
     private readonly HashSet<GlobalKeys> m_globalKeys = new HashSet<GlobalKeys>();
