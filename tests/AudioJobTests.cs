@@ -9,18 +9,12 @@ using BepInEx.Logging;
 using UnityEngine;
 using UnityEngine.Audio;
 using Xunit;
+using static FenvoBex.Tests.Reflect;
 
 namespace FenvoBex.Tests
 {
     public class AudioJobTests
     {
-        private const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
-
-        public AudioJobTests()
-        {
-            Assert.NotNull(PluginHost.Plugin);
-        }
-
         [Fact]
         public void J52_FallAndFireDamageToTheLocalPlayerGruntWithAClipOfTheirBodyType()
         {
@@ -272,8 +266,6 @@ namespace FenvoBex.Tests
 
         private static HitData Hit(HitData.HitType type, float damage) =>
             new HitData { m_hitType = type, m_damage = new HitData.DamageTypes { m_damage = damage } };
-
-        private static object Call(object target, string method, params object[] args) => target.GetType().GetMethod(method, Any).Invoke(target, args);
 
         private static AudioSource PluginSource(string field) => (AudioSource)typeof(FenvoBexPlugin).GetField(field, Any).GetValue(PluginHost.Plugin);
 

@@ -5,6 +5,7 @@ using System.Reflection;
 using BepInEx.Configuration;
 using UnityEngine;
 using Xunit;
+using static FenvoBex.Tests.Reflect;
 
 namespace FenvoBex.Tests
 {
@@ -354,9 +355,6 @@ namespace FenvoBex.Tests
 
         private static ItemDrop.ItemData.SharedData Shared(ObjectDB db, string name) =>
             db.GetItemPrefab(name).GetComponent<ItemDrop>().m_itemData.m_shared;
-
-        private static object Call(object target, string method, params object[] args) =>
-            target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(target, args);
 
         private static IDisposable Set<T>(ConfigEntry<T> entry, T value)
         {

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using BepInEx.Logging;
-using HarmonyLib;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
+using static FenvoBex.Tests.Reflect;
 
 namespace FenvoBex.Tests
 {
@@ -178,11 +178,5 @@ namespace FenvoBex.Tests
             m_objects.Add(go);
             return go;
         }
-
-        private static T Get<T>(object target, string field) => (T)AccessTools.Field(target.GetType(), field).GetValue(target);
-
-        private static void Set(object target, string field, object value) => AccessTools.Field(target.GetType(), field).SetValue(target, value);
-
-        private static object Call(object target, string method, params object[] args) => AccessTools.Method(target.GetType(), method).Invoke(target, args);
     }
 }

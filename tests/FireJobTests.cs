@@ -9,19 +9,17 @@ using BepInEx.Configuration;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
+using static FenvoBex.Tests.Reflect;
 
 namespace FenvoBex.Tests
 {
     public class FireJobTests
     {
         private const string QueueKey = "FenvoBex.FireFuelQueue.v1";
-        private const BindingFlags All = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
         private static readonly Assembly Mod = typeof(FenvoBexPlugin).Assembly;
         private static readonly Type QueueType = Mod.GetType("FenvoBex.FireFuel.FuelQueue");
         private static readonly Type Tuning = Mod.GetType("FenvoBex.FireFuel.FireTuning");
         private static readonly object Wood = Fuel(0), CoreWood = Fuel(1), AncientBark = Fuel(2);
-
-        static FireJobTests() => Assert.NotNull(PluginHost.Plugin);
 
         [Fact]
         public void SceneAwakeDoublesTorchBurnTimeFreesTheStandingTorchAndKeepsFineWoodOutOfTheKiln()
@@ -150,7 +148,7 @@ namespace FenvoBex.Tests
 
             // A tagged packet carrying a tint marker (Oak = 3) and an untagged packet from a peer without the mod both
             // count as Wood.
-            int marker = (int)typeof(FenvoBexPlugin).GetField("FireFuelPacketMarker", All).GetValue(null);
+            int marker = (int)typeof(FenvoBexPlugin).GetField("FireFuelPacketMarker", Any).GetValue(null);
             ZNetView view = fire.GetComponent<ZNetView>();
             view.InvokeRPC("RPC_AddFuel", marker, 3);
             ZRoutedRpc.instance.InvokeRoutedRPC(view.GetZDO().GetOwner(), view.GetZDO().m_uid, "RPC_AddFuel");
@@ -240,11 +238,9 @@ namespace FenvoBex.Tests
 
         private static ConfigEntry<bool> Feature(string key) => PluginHost.Plugin.Config.Bind("Features", key, true);
         private static object Fuel(int kind) => Enum.ToObject(Mod.GetType("FenvoBex.FireFuel.WoodFuel"), kind);
-        private static object Load(string text) => QueueType.GetMethod("Load", All).Invoke(null, new object[] { text });
-        private static object Call(object target, string name, params object[] args) =>
-            (target as Type ?? target.GetType()).GetMethod(name, All).Invoke(target is Type ? null : target, args);
+        private static object Load(string text) => QueueType.GetMethod("Load", Any).Invoke(null, new object[] { text });
         private static object Get(object target, string name) =>
-            (target as Type ?? target.GetType()).GetProperty(name, All).GetValue(target is Type ? null : target);
+            (target as Type ?? target.GetType()).GetProperty(name, Any).GetValue(target is Type ? null : target);
 
         private static double Hue(Color color)
         {
@@ -275,7 +271,7 @@ namespace FenvoBex.Tests
         }
 
         private static GameObject[] CustomHoes() =>
-            new[] { "FlintHoePrefab", "BronzeHoePrefab" }.Select(name => (GameObject)typeof(FenvoBexPlugin).GetField(name, All).GetValue(null)).ToArray();
+            new[] { "FlintHoePrefab", "BronzeHoePrefab" }.Select(name => (GameObject)typeof(FenvoBexPlugin).GetField(name, Any).GetValue(null)).ToArray();
 
         private static GameObject[] FlintHoePieces(ZNetScene scene) =>
             scene.GetPrefab("HoeFlint").GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces.m_pieces.ToArray();

@@ -11,6 +11,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static FenvoBex.Tests.Reflect;
 
 namespace FenvoBex.Tests
 {
@@ -130,7 +131,7 @@ namespace FenvoBex.Tests
             SpawnAbility ability = world.Track(new GameObject("staff_skeleton_spawn")).AddComponent<SpawnAbility>();
             ability.Setup(world.LocalPlayer(), Vector3.zero, -1f, null, world.Item("StaffSkeleton", "6:2"), null);
             Character skeleton = world.Creature("Skelett_Friendly", 100f);
-            Invoke(ability, "SetupAoe", skeleton, Vector3.zero, null);
+            Call(ability, "SetupAoe", skeleton, Vector3.zero, null);
             Assert.Equal(110f, skeleton.GetMaxHealth(), 3);
             Assert.Equal(1.1f, skeleton.GetComponent<ZNetView>().GetZDO().GetFloat("FenvoBex.ForgeSummonHealth"));
 
@@ -154,8 +155,8 @@ namespace FenvoBex.Tests
             SpawnAbility roots = world.Track(new GameObject("staff_greenroots_spawn")).AddComponent<SpawnAbility>();
             roots.Setup(null, Vector3.zero, -1f, null, world.Item("StaffGreenRoots", "7:1"), null);
             Character root = world.Creature("TentaRoot", 20f);
-            Invoke(roots, "SetupAoe", root, Vector3.zero, null);
-            Invoke(roots, "SetupAoe", root, Vector3.zero, null);
+            Call(roots, "SetupAoe", root, Vector3.zero, null);
+            Call(roots, "SetupAoe", root, Vector3.zero, null);
             Assert.Equal(1.05f, root.GetComponent<ZNetView>().GetZDO().GetFloat(ZDOVars.s_randomSkillFactor), 4);
 
             Aoe orbHit = world.Prefab("staff_orb_aoe", typeof(Aoe)).GetComponent<Aoe>();
@@ -163,7 +164,7 @@ namespace FenvoBex.Tests
             Projectile orb = world.Track(new GameObject("staff_orb_projectile")).AddComponent<Projectile>();
             orb.m_spawnOnHit = orbHit.gameObject;
             orb.Setup(null, Vector3.zero, -1f, null, world.Item("StaffOrbofAhri", "7:2"), null);
-            Invoke(orb, "SpawnOnHit", null, null, Vector3.up);
+            Call(orb, "SpawnOnHit", null, null, Vector3.up);
             Aoe spawned = UnityEngine.Object.FindObjectsOfType<Aoe>().Single(aoe => aoe.name == "staff_orb_aoe(Clone)");
             world.Track(spawned.gameObject);
             Assert.Equal(11f, spawned.m_damage.m_lightning, 3);
@@ -181,7 +182,7 @@ namespace FenvoBex.Tests
             chest.m_defaultItems = world.Drops("Upgrader5Armor");
             go.SetActive(true);
 
-            Invoke(chest, "AddDefaultItems");
+            Call(chest, "AddDefaultItems");
             ItemDrop.ItemData idol = Assert.Single(chest.GetInventory().GetAllItems());
             Assert.Equal("Upgrader6Armor", idol.m_dropPrefab.name);
             Assert.Equal(3, idol.m_stack);
@@ -335,9 +336,6 @@ namespace FenvoBex.Tests
 
             Assert.Equal(new[] { 3, 50, 1 }, new[] { IdolDrops.ScaleStack(1, 50), IdolDrops.ScaleStack(20, 50), IdolDrops.ScaleStack(1, 0) });
         }
-
-        private static object Invoke(object target, string method, params object[] args) =>
-            target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
 
         /// The stand-in game around one test: the refinement entry set as asked, ObjectDB awake over item prefabs
         /// kept under an inactive root; Dispose restores the entry and takes every object and singleton down.

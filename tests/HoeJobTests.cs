@@ -6,6 +6,7 @@ using BepInEx.Configuration;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static FenvoBex.Tests.Reflect;
 
 namespace FenvoBex.Tests
 {
@@ -113,7 +114,7 @@ namespace FenvoBex.Tests
 
             Assert.False(bush);
             Assert.Null(GameObject.Find("Wood(Clone)"));
-            Assert.Empty(Field<List<float>>(damageText, "m_worldTexts"));
+            Assert.Empty(Get<List<float>>(damageText, "m_worldTexts"));
             Assert.Equal(stamina - 1.5f, player.GetStamina(), 3);
             Assert.Equal("Pathen (Clear Brush)", placed.m_name);
             Assert.Equal("clear_path", placed.m_icon.name);
@@ -153,7 +154,7 @@ namespace FenvoBex.Tests
             EngineLoop.Step();
             Assert.All(tiredTargets, t => Assert.True(t));
             Assert.Equal(1f, player.GetStamina(), 3);
-            Assert.Equal("Not enough stamina to clear brush.", Field<string>(hud, "m_centerMessage"));
+            Assert.Equal("Not enough stamina to clear brush.", Get<string>(hud, "m_centerMessage"));
         }
 
         [Fact]
@@ -200,7 +201,7 @@ namespace FenvoBex.Tests
             ZInput.AddButton("BuildMenu", KeyCode.Tab);
             PressKey(KeyCode.Tab);
             Assert.True(ui.gameObject.activeSelf);
-            Assert.Equal(2, Field<int>(ui, "m_currentPieceList"));
+            Assert.Equal(2, Get<int>(ui, "m_currentPieceList"));
             PressKey(KeyCode.Tab);
             Assert.False(ui.gameObject.activeSelf);
         }
@@ -225,7 +226,7 @@ namespace FenvoBex.Tests
             ui.OpenBuildMenu();
             Assert.Equal(2, ui.m_pieceLists.Count);
             Assert.DoesNotContain(ui.m_tabButtons, b => b.name == "FenvoBex_HoeTab");
-            Assert.Equal(0, Field<int>(ui, "m_currentPieceList"));
+            Assert.Equal(0, Get<int>(ui, "m_currentPieceList"));
             Assert.Equal(new[] { "wood_floor" }, ShownPieces(ui));
         }
 
@@ -270,9 +271,6 @@ namespace FenvoBex.Tests
             Assert.All(views, view => Assert.True(view && view.IsValid()));
         }
 
-        private static T Field<T>(object target, string name) =>
-            (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
-
         private static void PressKey(KeyCode key)
         {
             Input.SetKey(key, true);
@@ -281,7 +279,7 @@ namespace FenvoBex.Tests
         }
 
         private static string[] ShownPieces(BuildUi ui) =>
-            Field<List<BuildUiPieceButton>>(ui, "m_pieceButtons").Where(b => b.gameObject.activeSelf).Select(b => b.Piece.name).ToArray();
+            Get<List<BuildUiPieceButton>>(ui, "m_pieceButtons").Where(b => b.gameObject.activeSelf).Select(b => b.Piece.name).ToArray();
 
         /// The game's own build-menu tab: the available pieces of one category.
         private sealed class CategoryList : IPieceList

@@ -3,12 +3,12 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using BepInEx.Configuration;
-using HarmonyLib;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
+using static FenvoBex.Tests.Reflect;
 
 namespace FenvoBex.Tests
 {
@@ -479,11 +479,6 @@ namespace FenvoBex.Tests
             private readonly ZDOMan m_zdoMan = ZDOMan.instance;
             private readonly ZRoutedRpc m_routedRpc = ZRoutedRpc.instance;
 
-            public Scene()
-            {
-                Assert.NotNull(PluginHost.Plugin);
-            }
-
             public GameObject Make(string name, params Type[] components)
             {
                 var go = new GameObject(name, components);
@@ -511,12 +506,6 @@ namespace FenvoBex.Tests
         }
 
         private static ConfigEntry<T> Bind<T>(string section, string key, T value) => PluginHost.Plugin.Config.Bind(section, key, value);
-
-        private static T Get<T>(object target, string field) => (T)AccessTools.Field(target.GetType(), field).GetValue(target);
-
-        private static void Set(object target, string field, object value) => AccessTools.Field(target.GetType(), field).SetValue(target, value);
-
-        private static object Call(object target, string method, params object[] args) => AccessTools.Method(target.GetType(), method).Invoke(target, args);
 
         private static bool MarkerShown(Transform element)
         {

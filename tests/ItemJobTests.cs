@@ -4,21 +4,18 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 using SharedData = ItemDrop.ItemData.SharedData;
+using static FenvoBex.Tests.Reflect;
 
 namespace FenvoBex.Tests
 {
     public class ItemJobTests : IDisposable
     {
-        private const BindingFlags All = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
         private readonly List<GameObject> m_objects = new List<GameObject>();
         private readonly Dictionary<string, ItemDrop> m_items = new Dictionary<string, ItemDrop>();
-
-        public ItemJobTests() => Assert.NotNull(PluginHost.Plugin);
 
         [Fact]
         public void AmmoRecipesCraftAHundredWithCommonInputsTimesFiveAndComeBackWhenSwitchedOff()
@@ -162,7 +159,7 @@ namespace FenvoBex.Tests
 
             Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Base Layer.Movement"));
             Assert.True(animator.GetCurrentAnimatorStateInfo(1).IsName("upperbody.None"));
-            Assert.Equal(-1, (int)typeof(Player).GetField("m_cachedFrame", All).GetValue(player));
+            Assert.Equal(-1, (int)typeof(Player).GetField("m_cachedFrame", Any).GetValue(player));
         }
 
         [Fact]
@@ -190,7 +187,7 @@ namespace FenvoBex.Tests
             FenvoBexPlugin.EnableMuckshakeFoodTweak.Value = true;
             FenvoBexPlugin.EnablePulledBearFoodTweak.Value = true;
             foreach (GameObject go in m_objects) Object.DestroyImmediate(go);
-            typeof(ObjectDB).GetField("m_instance", All).SetValue(null, null);
+            typeof(ObjectDB).GetField("m_instance", Any).SetValue(null, null);
             Player.m_localPlayer = null;
         }
 
@@ -252,7 +249,7 @@ namespace FenvoBex.Tests
         }
 
         private static List<GameObject> AttachArmor(VisEquipment vis, string item) =>
-            (List<GameObject>)typeof(VisEquipment).GetMethod("AttachArmor", All).Invoke(vis, new object[] { item.GetStableHashCode(), -1, 1 });
+            (List<GameObject>)typeof(VisEquipment).GetMethod("AttachArmor", Any).Invoke(vis, new object[] { item.GetStableHashCode(), -1, 1 });
 
         private ItemDrop Potion(string name) => Item(name, s =>
         {
@@ -279,8 +276,8 @@ namespace FenvoBex.Tests
         }
 
         /// One tick of the game's per-frame use-visual update.
-        private static void UseVisual(Humanoid humanoid, float dt) => typeof(Humanoid).GetMethod("UpdateUseVisual", All).Invoke(humanoid, new object[] { dt });
+        private static void UseVisual(Humanoid humanoid, float dt) => typeof(Humanoid).GetMethod("UpdateUseVisual", Any).Invoke(humanoid, new object[] { dt });
 
-        private static float UseTime(Humanoid humanoid) => (float)typeof(Humanoid).GetField("m_useItemTime", All).GetValue(humanoid);
+        private static float UseTime(Humanoid humanoid) => (float)typeof(Humanoid).GetField("m_useItemTime", Any).GetValue(humanoid);
     }
 }

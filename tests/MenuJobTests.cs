@@ -14,11 +14,6 @@ namespace FenvoBex.Tests
         private const string OptionsButtonName = "BB_ModOptionsButton";
         private const string OptionsPanelName = "BB_ModOptionsPanel";
 
-        public MenuJobTests()
-        {
-            Assert.NotNull(PluginHost.Plugin);
-        }
-
         [Fact]
         public void J02_MainMenuOptionsButtonOpensThePanelAndFlippingAnOptionSavesTheConfig()
         {

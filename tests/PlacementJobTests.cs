@@ -1,21 +1,16 @@
 using System;
 using System.Collections.Generic;
-using HarmonyLib;
 using TMPro;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
+using static FenvoBex.Tests.Reflect;
 
 namespace FenvoBex.Tests
 {
     public class PlacementJobTests : IDisposable
     {
         private readonly List<GameObject> m_objects = new List<GameObject>();
-
-        public PlacementJobTests()
-        {
-            Assert.NotNull(PluginHost.Plugin);
-        }
 
         public void Dispose()
         {
@@ -72,13 +67,13 @@ namespace FenvoBex.Tests
 
             GameObject ghost = Ghost(player, extension.gameObject, Vector3.zero);
             Call(player, "UpdatePlacementGhost", false);
-            Assert.Equal("Valid", Get(player, "m_placementStatus").ToString());
+            Assert.Equal("Valid", Get<object>(player, "m_placementStatus").ToString());
             Assert.False(ghost.GetComponent<Piece>().m_noInWater);
             Assert.Equal(0f, ghost.GetComponent<Piece>().m_spaceRequirement);
 
             Ghost(player, bench.gameObject, Vector3.zero);
             Call(player, "UpdatePlacementGhost", false);
-            Assert.Equal("Invalid", Get(player, "m_placementStatus").ToString());
+            Assert.Equal("Invalid", Get<object>(player, "m_placementStatus").ToString());
         }
 
         [Fact]
@@ -143,7 +138,7 @@ namespace FenvoBex.Tests
             Vector3 chest = player.transform.position + player.transform.TransformVector(new Vector3(0f, 1.15f, 0.45f));
             Assert.True(Vector3.Distance(chest, ball.transform.position) < 0.001f);
             Assert.Equal(Vector3.zero, ball.GetComponent<Rigidbody>().linearVelocity);
-            Assert.Equal(Vector3.zero, Get(demister, "m_ballVel"));
+            Assert.Equal(Vector3.zero, Get<object>(demister, "m_ballVel"));
         }
 
         [Fact]
@@ -156,7 +151,7 @@ namespace FenvoBex.Tests
                 SE_Demister hidden = EquipWisplight(NewPlayer(), Heightmap.Biome.Meadows, out GameObject ball);
                 Assert.Equal(string.Empty, hidden.m_startMessage);
                 Assert.False(ball);
-                Assert.Null(Get(hidden, "m_ballInstance"));
+                Assert.Null(Get<object>(hidden, "m_ballInstance"));
 
                 mode.Value = FenvoBexPlugin.WisplightOutsideMistlandsMode.VanillaOrbit;
                 AssertGameOrbit(Heightmap.Biome.Meadows);
@@ -176,7 +171,7 @@ namespace FenvoBex.Tests
             Vector3 chest = player.transform.position + player.transform.TransformVector(new Vector3(0f, 1.15f, 0.45f));
             Assert.True(ball);
             Assert.True(Vector3.Distance(chest, ball.transform.position) > 0.1f);
-            Assert.NotEqual(Vector3.zero, Get(demister, "m_ballVel"));
+            Assert.NotEqual(Vector3.zero, Get<object>(demister, "m_ballVel"));
             Object.DestroyImmediate(ball);
         }
 
@@ -192,7 +187,7 @@ namespace FenvoBex.Tests
             template.m_ballPrefab.AddComponent<Rigidbody>().linearVelocity = Vector3.one;
             var demister = (SE_Demister)player.GetSEMan().AddStatusEffect(template);
             RunWisplight(player, 30);
-            ball = (GameObject)Get(demister, "m_ballInstance") ?? GameObject.Find("demister_ball(Clone)");
+            ball = (GameObject)Get<object>(demister, "m_ballInstance") ?? GameObject.Find("demister_ball(Clone)");
             if (ball) Track(ball);
             return demister;
         }
@@ -249,7 +244,7 @@ namespace FenvoBex.Tests
         {
             Ghost(player, prefab, at);
             bool placed = (bool)Call(player, "TryPlacePiece", prefab.GetComponent<Piece>());
-            Object.DestroyImmediate((GameObject)Get(player, "m_placementGhost"));
+            Object.DestroyImmediate((GameObject)Get<object>(player, "m_placementGhost"));
             return placed;
         }
 
@@ -287,11 +282,5 @@ namespace FenvoBex.Tests
             m_objects.Add(go);
             return go;
         }
-
-        private static object Get(object target, string field) => AccessTools.Field(target.GetType(), field).GetValue(target);
-
-        private static void Set(object target, string field, object value) => AccessTools.Field(target.GetType(), field).SetValue(target, value);
-
-        private static object Call(object target, string method, params object[] args) => AccessTools.Method(target.GetType(), method).Invoke(target, args);
     }
 }
