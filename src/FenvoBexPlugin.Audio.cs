@@ -27,7 +27,7 @@ public partial class FenvoBexPlugin : BaseUnityPlugin
     /// and clamps values edited by hand in the file.
     /// </summary>
     internal static float GetHaldorSenseRadius() => HaldorSenseRadius is null ? 600f : Mathf.Max(0f, HaldorSenseRadius.Value);
-    internal static float GetPickaxeBedrockAudioVolume() => PickaxeBedrockAudioVolume is null ? 1f : Mathf.Clamp01(PickaxeBedrockAudioVolume.Value);
+    internal static float GetPickaxeBedrockAudioVolume() => PickaxeBedrockCandidateLifetimeSeconds * (PickaxeBedrockAudioVolume is null ? 1f : Mathf.Clamp01(PickaxeBedrockAudioVolume.Value));
     internal static int GetFlintHoeClearTargetCap() => FlintHoeClearTargetCapConfig is null ? 1 : Mathf.Max(0, FlintHoeClearTargetCapConfig.Value);
     internal static int GetBronzeHoeClearTargetCap() => BronzeHoeClearTargetCapConfig is null ? 2 : Mathf.Max(0, BronzeHoeClearTargetCapConfig.Value);
     internal static float GetPickaxeDirtOnlyRefundFraction() => PickaxeDirtOnlyRefundFraction is null ? 0.5f : Mathf.Clamp01(PickaxeDirtOnlyRefundFraction.Value);

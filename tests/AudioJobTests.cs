@@ -100,10 +100,17 @@ namespace FenvoBex.Tests
             AudioSource bedrock = PluginSource("_pickaxeBedrockAudioSource");
             try
             {
-                volume.Value = 0.25f;
+                volume.Value = 0.5f;
                 world.Swing(world.Pickaxe(), world.Terrain(-8f));
                 Assert.Equal("metal-hit-55", Assert.Single(TakeOneShots(bedrock)).name);
-                Assert.Equal(0.25f, bedrock.volume);
+                Assert.Equal(0.2f, bedrock.volume, 5);
+
+                var earlier = UnityEngine.Object.FindObjectsOfType<AudioSource>();
+                Player other = world.NewPlayer("OtherPlayer");
+                EngineLoop.RunFor(0.2f);
+                other.GetComponent<ZNetView>().InvokeRPC(ZNetView.Everybody, "FenvoBex_PickaxeBedrockAudio", other.transform.position);
+                AudioSource remote = Assert.Single(UnityEngine.Object.FindObjectsOfType<AudioSource>().Except(earlier), s => s.name == "FenvoBex_CustomSfx");
+                Assert.Equal(0.2f, remote.volume, 5);
             }
             finally
             {
