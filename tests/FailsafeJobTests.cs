@@ -46,6 +46,9 @@ namespace FenvoBex.Tests
             Make("_ZoneSystem").AddComponent<ZoneSystem>();
             Orphans("Rock", 1);
             Player player = Teleport();
+            Player remote = Make("Player").AddComponent<ZNetView>().gameObject.AddComponent<Player>();
+            remote.GetComponent<ZNetView>().GetZDO().SetOwner(2L);
+            Assert.True(remote.TeleportTo(Target, Quaternion.identity, false));
 
             EngineLoop.RunFor(4.9f);
             Assert.DoesNotContain(NewLog(), line => line.Contains("appears stuck"));
@@ -147,7 +150,7 @@ namespace FenvoBex.Tests
 
         private Player Teleport()
         {
-            Player player = Make("Player").AddComponent<Player>();
+            Player player = Make("Player").AddComponent<ZNetView>().gameObject.AddComponent<Player>();
             Player.m_localPlayer = player;
             m_logMark = ManualLogSource.Lines.Count;
             Assert.True(player.TeleportTo(Target, Quaternion.identity, false));

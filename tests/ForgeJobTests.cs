@@ -22,13 +22,16 @@ namespace FenvoBex.Tests
         [Fact]
         public void J19_RefiningASwordAtTheForgeSpendsTheIdolAndIronStoresTheRankAndRaisesItsDamage()
         {
-            using var world = new World(true, "SwordBronze", "Torch", "Upgrader2Weapon", "Iron");
+            using var world = new World(true, "SwordBronze", "AxeBronze", "MaceBronze", "Torch", "Upgrader2Weapon", "Iron");
             world.Shared("SwordBronze").m_damages.m_slash = 53f;
-            world.Recipe("SwordBronze");
-            world.Recipe("Torch");
+            world.Shared("AxeBronze").m_damages.m_slash = 55f;
             Player player = world.LocalPlayer(atForge: true);
             ItemDrop.ItemData sword = world.Give(player, "SwordBronze");
-            world.Give(player, "Torch");
+            foreach (string item in new[] { "SwordBronze", "AxeBronze", "MaceBronze", "Torch" })
+            {
+                world.Recipe(item);
+                if (item != "SwordBronze") world.Give(player, item);
+            }
             world.Give(player, "Upgrader2Weapon");
             world.Give(player, "Iron", 25);
             InventoryGui gui = world.Gui();
@@ -36,8 +39,11 @@ namespace FenvoBex.Tests
             gui.Show(null);
             gui.OnTabUpgradePressed();
             EngineLoop.Step();
-            Assert.Equal(1, gui.m_recipeListRoot.childCount);
+            Assert.Equal(3, gui.m_recipeListRoot.childCount);
             gui.m_recipeListRoot.GetChild(0).GetComponent<Button>().onClick.Invoke();
+            EngineLoop.Step();
+            Assert.Contains("Damage: 55 → ", gui.m_recipeDecription.text);
+            gui.m_recipeListRoot.GetChild(2).GetComponent<Button>().onClick.Invoke();
             EngineLoop.Step();
             Assert.Equal("Refine to Iron I", gui.m_itemCraftType.text);
             Assert.Contains("Damage: 53 → <color=orange>59</color>", gui.m_recipeDecription.text);
@@ -60,7 +66,7 @@ namespace FenvoBex.Tests
             shared.m_damages.m_slash = 53f;
             shared.m_attack.m_attackStamina = 8f;
             shared.m_secondaryAttack.m_attackStamina = 16f;
-            shared.m_description = "$item_quality: <color=orange>1</color>\n$item_staminause: <color=orange>8</color>";
+            shared.m_maxQuality = 4;
             world.Shared("HelmetBronze").m_armor = 14f;
             world.Shared("ShieldWood").m_blockPower = 18f;
             world.Shared("Bow").m_attack.m_drawStaminaDrain = 4f;
@@ -70,7 +76,8 @@ namespace FenvoBex.Tests
 
             Assert.Equal(20f, helmet.GetArmor(1, 0f));
             Assert.Equal(29f, world.Item("ShieldWood", "1:2").GetBaseBlockPower(1));
-            Assert.Equal(6f, world.Item("Bow", "1:1").GetDrawStaminaDrain());
+            ItemDrop.ItemData bow = world.Item("Bow", "1:1");
+            Assert.Equal(6f, bow.GetDrawStaminaDrain());
             Assert.Equal(53f, sword.GetDamage(5, 0f).m_slash);
 
             Assert.True(player.EquipItem(sword));
@@ -80,8 +87,9 @@ namespace FenvoBex.Tests
             Assert.Equal(20f, player.GetStamina());
             Assert.Equal(8f, shared.m_attack.m_attackStamina);
 
-            Assert.Equal("$item_quality: <color=orange>1</color>\nForge of Potential Bonus: <color=orange>1</color>\n$item_staminause: <color=orange>10</color>",
+            Assert.Equal("\n$item_quality: <color=orange>1</color>\nForge of Potential Bonus: <color=orange>1</color>\n$item_staminause: <color=orange>10</color>",
                 ItemDrop.ItemData.GetTooltip(sword, 1, false, 0f));
+            Assert.Contains("\n$item_staminahold: <color=orange>6</color>", ItemDrop.ItemData.GetTooltip(bow, 1, false, 0f));
             Assert.Contains("\n<color=#a0a0a0>Upgraded past its maximum: can't be refined</color>",
                 ItemDrop.ItemData.GetTooltip(world.Item("SwordBronze", null), 5, false, 0f));
 

@@ -51,10 +51,21 @@ namespace FenvoBex.Tests
             Assert.Equal("Flint Hoe", reloaded.m_shared.m_name);
             Assert.Equal("HoeFlint", reloaded.m_dropPrefab.name);
             Assert.Equal("fenvobex:hoe_flint", reloaded.m_customData["FenvoBex.CustomItemId"]);
+            // A save that holds the surrogate's hash and the marker: read back through the hash overload.
+            var marker = new Dictionary<string, string> { ["FenvoBex.CustomItemId"] = "fenvobex:hoe_flint" };
+            ItemDrop.ItemData byHash = loaded.AddItem("Hoe".GetStableHashCode(), 1, 50f, default(Vector2i), false, 1, 0, 0L, "", marker, 0, false, false, true);
+            Assert.Equal("HoeFlint", byHash.m_dropPrefab.name);
+            Assert.Equal(50f, byHash.m_durability);
 
+            // Dropped, then the world is left and loaded again: the drop comes back from its ZDO.
             player.GetInventory().RemoveItem(flint);
             ItemDrop dropped = world.Track(ItemDrop.DropItem(flint, 1, Vector3.one, Quaternion.identity).gameObject).GetComponent<ItemDrop>();
             Assert.Equal("Hoe", dropped.m_itemData.m_dropPrefab.name);
+            ZDO zdo = dropped.GetComponent<ZNetView>().GetZDO();
+            UnityEngine.Object.DestroyImmediate(dropped.gameObject);
+            dropped = world.Reload(zdo).GetComponent<ItemDrop>();
+            Assert.Equal("Flint Hoe", dropped.m_itemData.m_shared.m_name);
+            Assert.Equal("fenvobex:hoe_flint", dropped.m_itemData.m_customData["FenvoBex.CustomItemId"]);
             Assert.True(player.Pickup(dropped.gameObject));
             ItemDrop.ItemData picked = player.GetInventory().GetAllItems().Single();
             Assert.Equal("Flint Hoe", picked.m_shared.m_name);
@@ -64,7 +75,7 @@ namespace FenvoBex.Tests
         [Fact]
         public void J12_AliasesResolveToTheCustomHoesAndWithCustomHoesOffTheVanillaHoeIsRestored()
         {
-            using (new World())
+            using (var world = new World())
             {
                 Assert.Equal("HoeFlint", ObjectDB.instance.GetItemPrefab("flinthoe").name);
                 Assert.True(ObjectDB.instance.TryGetItemPrefab("bronze_hoe", out GameObject bronze));
@@ -72,11 +83,12 @@ namespace FenvoBex.Tests
                 Assert.Equal("Hoemmer", ZNetScene.instance.GetPrefab("hømmer").name);
                 Assert.Contains("flinthoe", ZNetScene.instance.GetPrefabNames());
 
-                // An item spawned from the vanilla surrogate, carrying the marker its ZDO held.
+                // A bronze hoe lying in the world as the vanilla surrogate, the marker in its ZDO.
                 ItemDrop.ItemData item = s_prefabs["Hoe"].GetComponent<ItemDrop>().m_itemData.Clone();
-                item.m_dropPrefab = s_prefabs["Hoe"];
                 item.m_customData["FenvoBex.CustomItemId"] = "fenvobex:hoe_bronze";
-                ItemDrop.LoadFromZDO(item, null, 0);
+                ZDO zdo = ZDOMan.instance.CreateNewZDO(Vector3.zero, "Hoe".GetStableHashCode());
+                ItemDrop.SaveToZDO(item, zdo);
+                item = world.Reload(zdo).GetComponent<ItemDrop>().m_itemData;
                 Assert.Equal("Bronze Hoe", item.m_shared.m_name);
                 Assert.Equal("HoeBronze", item.m_dropPrefab.name);
             }
@@ -321,7 +333,7 @@ namespace FenvoBex.Tests
 
         private static ItemDrop Item(string name, string token, PieceTable table = null, float stamina = 5f)
         {
-            ItemDrop drop = Prefab(name, typeof(ItemDrop)).GetComponent<ItemDrop>();
+            ItemDrop drop = Prefab(name, typeof(ZNetView), typeof(ItemDrop)).GetComponent<ItemDrop>();
             drop.m_itemData.m_shared.m_name = token;
             drop.m_itemData.m_shared.m_buildPieces = table;
             drop.m_itemData.m_shared.m_attack.m_attackStamina = stamina;
@@ -403,6 +415,9 @@ namespace FenvoBex.Tests
                 m_objects.Add(go);
                 return go;
             }
+
+            /// Brings an object back from its ZDO, as a world loaded again does.
+            public GameObject Reload(ZDO zdo) => Track((GameObject)Call(ZNetScene.instance, "CreateObject", zdo));
 
             public Player LocalPlayer()
             {

@@ -40,6 +40,8 @@ namespace FenvoBex.Tests
             shield.GetComponent<Button>().onClick.Invoke();
             Assert.Equal("1", player.m_customData["fenvobex_seen_recipe_shieldwood_craft_q1"]);
             Assert.False(MarkerShown(shield.transform));
+            Assert.True(MarkerShown(club.transform));
+            Assert.False(player.m_customData.ContainsKey("fenvobex_seen_recipe_club_craft_q1"));
             club.GetComponent<UIInputHandler>().OnPointerEnter(null);
             Assert.Equal("1", player.m_customData["fenvobex_seen_recipe_club_craft_q1"]);
             Assert.False(MarkerShown(club.transform));

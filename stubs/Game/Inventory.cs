@@ -47,7 +47,20 @@ public class Inventory
         int variant, long crafterID, string crafterName, Dictionary<string, string> customData, int worldLevel,
         bool pickedUp, bool pickedUpRecently, bool loadingFromSave)
     {
-        return null;
+        GameObject prefab = ObjectDB.instance != null ? ObjectDB.instance.GetItemPrefab(prefabHash) : null;
+        if (prefab == null) return null;
+        ItemDrop.ItemData item = prefab.GetComponent<ItemDrop>().m_itemData.Clone();
+        item.m_dropPrefab = prefab;
+        item.m_stack = stack;
+        item.m_durability = durability;
+        item.m_equipped = equipped;
+        item.m_quality = quality;
+        item.m_variant = variant;
+        item.m_crafterID = crafterID;
+        item.m_crafterName = crafterName;
+        item.m_worldLevel = worldLevel;
+        item.m_customData = customData;
+        return AddItem(item, stack, pos.x, pos.y, true) ? item : null;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -320,6 +320,7 @@ public class Player : Humanoid
 
     private void Update()
     {
+        if (m_nview == null || !m_nview.IsOwner()) return;
         UpdateTeleport(Time.deltaTime);
     }
 

@@ -43,6 +43,8 @@ public class ZDO
     public void Set(int hash, string value) { m_strings[hash] = value; IncreaseDataRevision(); }
     public void Set(string name, bool value) => Set(name.GetStableHashCode(), value);
     public void Set(int hash, bool value) { m_ints[hash] = value ? 1 : 0; IncreaseDataRevision(); }
+    public void Set(string name, int value) => Set(name.GetStableHashCode(), value);
+    public void Set(int hash, int value) { m_ints[hash] = value; IncreaseDataRevision(); }
 
     public void RemoveInt(int hash)
     {
@@ -51,6 +53,8 @@ public class ZDO
 
     public void IncreaseDataRevision() => DataRevision++;
 
+    public int GetInt(string name, int defaultValue = 0) => GetInt(name.GetStableHashCode(), defaultValue);
+    public int GetInt(int hash, int defaultValue = 0) => m_ints.TryGetValue(hash, out int value) ? value : defaultValue;
     public float GetFloat(string name, float defaultValue = 0f) => GetFloat(name.GetStableHashCode(), defaultValue);
     public float GetFloat(int hash, float defaultValue = 0f) => m_floats.TryGetValue(hash, out float value) ? value : defaultValue;
     public long GetLong(string name, long defaultValue = 0L) => GetLong(name.GetStableHashCode(), defaultValue);

@@ -7,4 +7,11 @@ public static class ZDOVars
     public static int s_plantTime = "plantTime".GetStableHashCode();
     public static int s_randomSkillFactor = "RandomSkillFactor".GetStableHashCode();
     public static int s_cheated = "cheated".GetStableHashCode();
+    public static int s_stack = "stack".GetStableHashCode();
+    public static int s_durability = "durability".GetStableHashCode();
+    public static int s_quality = "quality".GetStableHashCode();
+    public static int s_variant = "variant".GetStableHashCode();
+    public static int s_crafterID = "crafterID".GetStableHashCode();
+    public static int s_crafterName = "crafterName".GetStableHashCode();
+    public static int s_dataCount = "dataCount".GetStableHashCode();
 }

@@ -84,6 +84,20 @@ public class ZNetScene : MonoBehaviour
         Object.Destroy(go);
     }
 
+    /// Brings an object back from its ZDO, as the game does for the ZDOs of a loaded world.
+    private GameObject CreateObject(ZDO zdo)
+    {
+        GameObject prefab = GetPrefab(zdo.GetPrefab());
+        if (prefab == null)
+        {
+            return null;
+        }
+        ZNetView.m_initZDO = zdo;
+        GameObject go = Instantiate(prefab, zdo.GetPosition(), Quaternion.identity);
+        ZNetView.m_initZDO = null;
+        return go;
+    }
+
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void RemoveObjects(List<ZDO> currentNearObjects, List<ZDO> currentDistantObjects)
     {

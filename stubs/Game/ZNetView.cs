@@ -8,11 +8,22 @@ public class ZNetView : MonoBehaviour
 {
     public const long Everybody = 0L;
 
+    // The ZDO ZNetScene is creating this object for, when a world brings an object back from its ZDO.
+    internal static ZDO m_initZDO;
+
     private ZDO m_zdo;
     private readonly Dictionary<int, RoutedMethodBase> m_functions = new Dictionary<int, RoutedMethodBase>();
 
     private void Awake()
     {
+        if (m_initZDO != null)
+        {
+            m_zdo = m_initZDO;
+            m_initZDO = null;
+            m_zdo.Created = true;
+            ZNetScene.instance?.AddInstance(m_zdo, this);
+            return;
+        }
         if (ZDOMan.instance == null)
         {
             return;

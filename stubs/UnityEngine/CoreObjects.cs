@@ -336,6 +336,8 @@ namespace UnityEngine
             if (value == null || value is string || value.GetType().IsValueType || value is Delegate) return value;
             if (map.TryGetValue(value, out object mapped)) return mapped;
             if (value is Object) return value;
+            // Each clone gets its own event; listeners added at run time are not copied.
+            if (value is UnityEngine.Events.UnityEventBase) return Activator.CreateInstance(value.GetType());
             if (value is Array array)
             {
                 var copy = (Array)array.Clone();
