@@ -48,6 +48,21 @@ public class Inventory
         bool pickedUp, bool pickedUpRecently, bool loadingFromSave)
     {
         GameObject prefab = ObjectDB.instance != null ? ObjectDB.instance.GetItemPrefab(prefabHash) : null;
+        return AddItem(prefab, stack, durability, pos, equipped, quality, variant, crafterID, crafterName, customData, worldLevel);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public ItemDrop.ItemData AddItem(string name, int stack, float durability, Vector2i pos, bool equipped, int quality,
+        int variant, long crafterID, string crafterName, Dictionary<string, string> customData, int worldLevel,
+        bool pickedUp, bool pickedUpRecently, bool loadingFromSave)
+    {
+        GameObject prefab = ObjectDB.instance != null ? ObjectDB.instance.GetItemPrefab(name) : null;
+        return AddItem(prefab, stack, durability, pos, equipped, quality, variant, crafterID, crafterName, customData, worldLevel);
+    }
+
+    private ItemDrop.ItemData AddItem(GameObject prefab, int stack, float durability, Vector2i pos, bool equipped, int quality,
+        int variant, long crafterID, string crafterName, Dictionary<string, string> customData, int worldLevel)
+    {
         if (prefab == null) return null;
         ItemDrop.ItemData item = prefab.GetComponent<ItemDrop>().m_itemData.Clone();
         item.m_dropPrefab = prefab;
@@ -58,24 +73,6 @@ public class Inventory
         item.m_variant = variant;
         item.m_crafterID = crafterID;
         item.m_crafterName = crafterName;
-        item.m_worldLevel = worldLevel;
-        item.m_customData = customData;
-        return AddItem(item, stack, pos.x, pos.y, true) ? item : null;
-    }
-
-    [MethodImpl(MethodImplOptions.NoInlining)]
-    public ItemDrop.ItemData AddItem(string name, int stack, float durability, Vector2i pos, bool equipped, int quality,
-        int variant, long crafterID, string crafterName, Dictionary<string, string> customData, int worldLevel,
-        bool pickedUp, bool pickedUpRecently, bool loadingFromSave)
-    {
-        GameObject prefab = ObjectDB.instance != null ? ObjectDB.instance.GetItemPrefab(name) : null;
-        if (prefab == null) return null;
-        ItemDrop.ItemData item = prefab.GetComponent<ItemDrop>().m_itemData.Clone();
-        item.m_dropPrefab = prefab;
-        item.m_stack = stack;
-        item.m_durability = durability;
-        item.m_equipped = equipped;
-        item.m_quality = quality;
         item.m_worldLevel = worldLevel;
         item.m_customData = customData;
         return AddItem(item, stack, pos.x, pos.y, true) ? item : null;
