@@ -151,7 +151,7 @@ namespace FenvoBex.Tests
         [Fact]
         public void J20_RefinedStavesRaiseSpellLevelRootSkillAndChannelledSpellDamage()
         {
-            using var world = new World(true, "StaffFireball", "StaffGreenRoots", "StaffOrbofAhri");
+            using var world = new World(true, "StaffFireball", "StaffGreenRoots", "StaffOrbofAhri", "StaffShield");
             world.Shared("StaffFireball").m_description = "Fireball";
             ItemDrop.ItemData fireball = world.Item("StaffFireball", "6:2");
             fireball.m_quality = 3;
@@ -159,6 +159,9 @@ namespace FenvoBex.Tests
             blast.Setup(null, Vector3.zero, -1f, null, fireball, null);
             Assert.Equal(5, typeof(Aoe).GetField("m_level", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(blast));
             Assert.EndsWith("\nSpell level: <color=orange>5</color>", ItemDrop.ItemData.GetTooltip(fireball, 3, false, 0f));
+            ItemDrop.ItemData shieldStaff = world.Item("StaffShield", "6:2");
+            shieldStaff.m_shared.m_attackStatusEffect = ScriptableObject.CreateInstance<SE_Shield>();
+            Assert.Contains("level <color=orange>5</color>", shieldStaff.GetStatusEffectTooltip(3, 0f));
 
             SpawnAbility roots = world.Track(new GameObject("staff_greenroots_spawn")).AddComponent<SpawnAbility>();
             roots.Setup(null, Vector3.zero, -1f, null, world.Item("StaffGreenRoots", "7:1"), null);
