@@ -602,9 +602,9 @@ namespace FenvoBex
                 }
 
                 // cos(30°) is about 0.866, so the upper bound of the pair moves from 0.8 to about
-                // 0.866.
+                // 0.866, and the lower bound keeps the pair's 0.05 gap.
                 float exactShipCos = Mathf.Cos((float)(Math.PI / 6.0));
-                codes[wedgeCutoffIndex].operand = exactShipCos - PickaxeBedrockMinRepeatSeconds;
+                codes[wedgeCutoffIndex].operand = exactShipCos - 0.05f;
                 codes[wedgeCutoffIndex + 1].operand = exactShipCos;
                 return codes;
             }
