@@ -26,7 +26,7 @@ namespace FenvoBex
 {
     public partial class FenvoBexPlugin : BaseUnityPlugin
     {
-        private sealed partial class ao : IEnumerator<object>, IDisposable, IEnumerator
+        private sealed partial class LoadSingleAudioClipIterator : IEnumerator<object>, IDisposable, IEnumerator
         {
             /// <summary>
             /// Hand-written coroutine state machine: state 0 resolves the clip path next to the mod
@@ -40,28 +40,28 @@ namespace FenvoBex
                 var handled = false;
                 try
                 {
-                    switch (jo)
+                    switch (state)
                     {
                         case 0:
                         {
-                            jo = -1;
+                            state = -1;
                             var directory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                             // With no assembly directory there is nothing to resolve the file name
                             // against, so the coroutine ends without logging.
                             if (string.IsNullOrEmpty(directory)) { handled = true; return false; }
-                            jq = Path.Combine(directory, fileName);
-                            if (!File.Exists(jq))
+                            filePath = Path.Combine(directory, fileName);
+                            if (!File.Exists(filePath))
                             {
-                                FenvoBexPlugin.Log?.LogWarning("[FenvoBex] Missing " + label + " audio clip: " + jq);
+                                FenvoBexPlugin.Log?.LogWarning("[FenvoBex] Missing " + label + " audio clip: " + filePath);
                                 handled = true;
                                 return false;
                             }
-                            jr = UnityWebRequestMultimedia.GetAudioClip(new Uri(jq).AbsoluteUri, AudioType.WAV);
+                            request = UnityWebRequestMultimedia.GetAudioClip(new Uri(filePath).AbsoluteUri, AudioType.WAV);
                             // Set to -3 before sending so that if SendWebRequest throws, Dispose
                             // sees a live request and releases it.
-                            jo = -3;
-                            jp = jr.SendWebRequest();
-                            jo = 1;
+                            state = -3;
+                            current = request.SendWebRequest();
+                            state = 1;
                             handled = true;
                             // Yielding the async operation makes Unity resume this coroutine only
                             // after the request completes.
@@ -71,17 +71,17 @@ namespace FenvoBex
                         {
                             // Stays -3 while the result is read, so an exception thrown by
                             // GetContent still disposes the request.
-                            jo = -3;
-                            if (jr.result != UnityWebRequest.Result.Success)
+                            state = -3;
+                            if (request.result != UnityWebRequest.Result.Success)
                             {
-                                FenvoBexPlugin.Log?.LogError("[FenvoBex] Failed loading audio clip '" + jq + "': " + jr.error);
+                                FenvoBexPlugin.Log?.LogError("[FenvoBex] Failed loading audio clip '" + filePath + "': " + request.error);
                             }
                             else
                             {
-                                var clip = DownloadHandlerAudioClip.GetContent(jr);
+                                var clip = DownloadHandlerAudioClip.GetContent(request);
                                 if (clip == null)
                                 {
-                                    FenvoBexPlugin.Log?.LogWarning("[FenvoBex] Loaded audio clip was null: " + jq);
+                                    FenvoBexPlugin.Log?.LogWarning("[FenvoBex] Loaded audio clip was null: " + filePath);
                                 }
                                 else
                                 {
@@ -91,15 +91,15 @@ namespace FenvoBex
                                     onLoaded?.Invoke(clip);
                                     // The request is disposed only after onLoaded has run, so the
                                     // callback sees the clip before its request is released.
-                                    js();
-                                    jr = null;
+                                    ReleaseRequest();
+                                    request = null;
                                     handled = true;
                                     return false;
                                 }
                             }
                             // Failure paths also end the state machine and release the request,
                             // but the clip callback is never invoked.
-                            js();
+                            ReleaseRequest();
                             handled = true;
                             return false;
                         }
@@ -119,38 +119,38 @@ namespace FenvoBex
             /// Marks the machine finished and releases the web request; the null check makes repeat
             /// calls harmless.
             /// </summary>
-            private void js()
+            private void ReleaseRequest()
             {
-                jo = -1;
-                if (jr != null) jr.Dispose();
+                state = -1;
+                if (request != null) request.Dispose();
             }
 
             /// <summary>
             /// Current is the pending send operation, so a host that yields on it waits for the
             /// request to finish.
             /// </summary>
-            object IEnumerator<object>.Current { get { return jp; } }
+            object IEnumerator<object>.Current { get { return current; } }
 
             void IEnumerator.Reset() { throw new NotSupportedException(); }
 
-            object IEnumerator.Current { get { return jp; } }
+            object IEnumerator.Current { get { return current; } }
         }
 
-        private sealed partial class ao
+        private sealed partial class LoadSingleAudioClipIterator
         {
-            private int jo;
-            private object jp;
-            private string jq;
-            private UnityWebRequest jr;
+            private int state;
+            private object current;
+            private string filePath;
+            private UnityWebRequest request;
             public string fileName;
             public string label;
             public Action<AudioClip> onLoaded;
 
-            public ao(int state) { jo = state; }
+            public LoadSingleAudioClipIterator(int state) { this.state = state; }
 
             void IDisposable.Dispose()
             {
-                if (jo == -3) js();
+                if (state == -3) ReleaseRequest();
             }
         }
 
