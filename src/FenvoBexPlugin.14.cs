@@ -430,7 +430,7 @@ namespace FenvoBex
                 // An empty array rather than null, so callers that loop over the result keep
                 // working.
                 __result = Array.Empty<GameObject>();
-                return false; // 스폰만 막고 게임 로직은 유지
+                return false; // only the spawn is blocked; the game logic keeps running
             }
         }
 
@@ -565,7 +565,7 @@ namespace FenvoBex
                 {
                     // Potion drinks get a fixed half-second use visual; other items keep their own
                     // duration.
-                    seconds = 0.5f;
+                    seconds = PotionDrinkDuration;
                 }
             }
         }

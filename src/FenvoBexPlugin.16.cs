@@ -337,7 +337,7 @@ public partial class FenvoBexPlugin : BaseUnityPlugin
             baseStaminaCost = vanillaAttackStamina * FlintHoeTerrainCostMultiplier;
             // The flint multiplier is used for both hoes, so the bronze costs come out the same as
             // the flint costs.
-            extraClearStaminaCost = Mathf.Max(0f, vanillaAttackStamina * 0.5f - baseStaminaCost);
+            extraClearStaminaCost = Mathf.Max(0f, vanillaAttackStamina * FlintHoeClearTotalCostMultiplier - baseStaminaCost);
 
             if (customHoeDrop.m_itemData.m_shared.m_attack != null)
             {

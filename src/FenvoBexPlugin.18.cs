@@ -191,7 +191,7 @@ namespace FenvoBex
         }
 
         // =========================================================
-        //  HAMMER: Brush-/Terrain-Piece-Varianten + Flint-/Bronzehoe-Kosten
+        //  HOES: brush and terrain piece variants + Flint and Bronze Hoe costs
         // =========================================================
 
         [HarmonyPatch(typeof(ZNetScene), "Awake")]
@@ -474,7 +474,7 @@ namespace FenvoBex
                     fireplace.m_secPerFuel = enableTweaks ? baseSecPerFuel * 2.0f : baseSecPerFuel;
                     // Only the standing wood torch gets a fixed max fuel of 5 while tweaks are on.
                     // Every other prefab keeps its captured base.
-                    fireplace.m_maxFuel = enableTweaks && string.Equals(cleanName, StandingWoodTorchPrefabName, StringComparison.OrdinalIgnoreCase) ? 5f : baseMaxFuel;
+                    fireplace.m_maxFuel = enableTweaks && string.Equals(cleanName, StandingWoodTorchPrefabName, StringComparison.OrdinalIgnoreCase) ? TorchTargetMaxFuel : baseMaxFuel;
 
                     // Approximately avoids counting tiny float differences as updates, so the log
                     // lists only real changes.
@@ -726,7 +726,7 @@ namespace FenvoBex
                 // is 1.25.
                 float originalCost = originalHoeItem.m_itemData.m_shared.m_attack?.m_attackStamina ?? 5f;
                 baseStaminaCost = originalCost * FlintHoeTerrainCostMultiplier;
-                extraClearStaminaCost = Mathf.Max(0f, (originalCost * 0.5f) - baseStaminaCost);
+                extraClearStaminaCost = Mathf.Max(0f, (originalCost * FlintHoeClearTotalCostMultiplier) - baseStaminaCost);
 
                 if (customHoeItem.m_itemData.m_shared.m_attack != null)
                 {
@@ -887,8 +887,8 @@ namespace FenvoBex
                     }
                 }
 
-                GameObject clonedPiece = ResolveTerrainPiecePrefab(table, scene, sourcePrefabNames);
-                GameObject clonedObject = GetOrCreateClearPieceVariant(scene, clonedPiece, newName, displayToken);
+                GameObject sourcePrefab = ResolveTerrainPiecePrefab(table, scene, sourcePrefabNames);
+                GameObject clonedObject = GetOrCreateClearPieceVariant(scene, sourcePrefab, newName, displayToken);
                 if (clonedObject == null)
                 {
                     return;

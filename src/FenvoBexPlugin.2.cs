@@ -96,7 +96,7 @@ namespace FenvoBex
                 return false;
             }
 
-            return Vector3.Distance(position, s_pickaxeBedrockCandidate.Position) <= 1.0f;
+            return Vector3.Distance(position, s_pickaxeBedrockCandidate.Position) <= PickaxeBedrockCandidateMaxDistance;
         }
 
         /// <summary>
@@ -517,7 +517,7 @@ namespace FenvoBex
                     return;
                 }
 
-                Type tutorialTextType = tutorialType.GetNestedType(TutorialTextTypeName, s_nonPublicTypeFlags);
+                Type tutorialTextType = tutorialType.GetNestedType(TutorialTextTypeName, s_anyVisibilityTypeFlags);
                 FieldInfo textsField = AccessTools.Field(tutorialType, TutorialTextsFieldName);
                 FieldInfo knownTextsField = AccessTools.Field(tutorialType, TutorialKnownTextsFieldName);
 
@@ -566,7 +566,7 @@ namespace FenvoBex
                     return defaultText;
                 }
 
-                string markdownPath = Path.Combine(pluginDirectory, "Assets", CompendiumMarkdownFolderName, FenvoBexCompendiumMarkdownFileName);
+                string markdownPath = Path.Combine(pluginDirectory, CompendiumAssetsFolderName, CompendiumMarkdownFolderName, FenvoBexCompendiumMarkdownFileName);
                 if (!File.Exists(markdownPath))
                 {
                     Log?.LogWarning($"[{PluginName}] Compendium markdown file not found: {markdownPath}. Falling back to built-in text.");
@@ -731,7 +731,7 @@ namespace FenvoBex
             {
                 if (!CollectionContainsEntry(collection, entry))
                 {
-                    object item = addNamesOnly ? (object)entry.Name : CreateTutorialText(tutorialTextType, entry);
+                    object item = addNamesOnly ? entry.Name : CreateTutorialText(tutorialTextType, entry);
                     if (item != null)
                     {
                         collection.Add(item);
@@ -770,7 +770,7 @@ namespace FenvoBex
             {
                 if (!CollectionContainsEntry(items, entry))
                 {
-                    object item = addNamesOnly ? (object)entry.Name : CreateTutorialText(tutorialTextType, entry);
+                    object item = addNamesOnly ? entry.Name : CreateTutorialText(tutorialTextType, entry);
                     if (item != null)
                     {
                         items.Add(item);
@@ -930,7 +930,7 @@ namespace FenvoBex
                 return;
             }
 
-            FieldInfo field = target.GetType().GetField(fieldName, s_nonPublicInstanceFlags);
+            FieldInfo field = target.GetType().GetField(fieldName, s_anyVisibilityInstanceFlags);
             if (field == null)
             {
                 return;

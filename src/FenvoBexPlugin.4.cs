@@ -122,8 +122,8 @@ namespace FenvoBex
             {
                 foreach (object element in available)
                 {
-                    if (s_inventoryRecipeElementProperty?.GetValue(element, null) is GameObject o && o != null)
-                        UnityEngine.Object.Destroy(o);
+                    if (s_inventoryRecipeElementProperty?.GetValue(element, null) is GameObject elementObject && elementObject != null)
+                        UnityEngine.Object.Destroy(elementObject);
                 }
 
                 available.Clear();
@@ -131,7 +131,7 @@ namespace FenvoBex
 
             // With the no-craft-cost world key set, every candidate is marked craftable without
             // checking resources.
-            bool forge = ZoneSystem.instance != null
+            bool noCost = ZoneSystem.instance != null
                 && ZoneSystem.instance.GetGlobalKey(GlobalKeys.NoCraftCost);
             List<ForgeListCandidate> candidates = new List<ForgeListCandidate>();
             // An item stack can match more than one recipe for the same item name; the seen set
@@ -160,7 +160,7 @@ namespace FenvoBex
                     {
                         Recipe = forgeRecipe,
                         Item = item,
-                        CanCraft = forge || player.HaveRequirements(forgeRecipe, false, item.m_quality + 1, 1),
+                        CanCraft = noCost || player.HaveRequirements(forgeRecipe, false, item.m_quality + 1, 1),
                         SortName = Localization.instance.Localize(item.m_shared.m_name)
                     });
                 }
@@ -245,10 +245,10 @@ namespace FenvoBex
 
             // Unlike the list build, the player's no-cost cheat also skips the requirement check
             // and consumption here.
-            bool forge = player.NoCostCheat()
+            bool noCost = player.NoCostCheat()
                 || (ZoneSystem.instance != null && ZoneSystem.instance.GetGlobalKey(GlobalKeys.NoCraftCost));
             int quality = item.m_quality + 1;
-            if (!forge && !player.HaveRequirements(recipe, false, quality, 1))
+            if (!noCost && !player.HaveRequirements(recipe, false, quality, 1))
             {
                 player.Message(MessageHud.MessageType.Center, "$msg_missingrequirement");
                 return;
@@ -256,7 +256,7 @@ namespace FenvoBex
 
             // Resources are consumed before the rank is written, and only after the requirement
             // check above passed.
-            if (!forge)
+            if (!noCost)
                 player.ConsumeResources(recipe.m_resources, quality);
 
             // The quality is unchanged; only the refinement rank stored on the item moves forward,
@@ -538,7 +538,7 @@ namespace FenvoBex
                 if (TryApplyMuckshakeFoodTweak(objectDb, out float previousRegen, out string resolvedPrefabName))
                 {
                     Log?.LogInfo(
-                        $"[FenvoBex] Updated Muckshake health regen on '{resolvedPrefabName}' from {previousRegen:0.#} to {2f:0.#}.");
+                        $"[FenvoBex] Updated Muckshake health regen on '{resolvedPrefabName}' from {previousRegen:0.#} to {MuckshakeHealthRegen:0.#}.");
                 }
             }
             catch (Exception ex)
@@ -613,14 +613,14 @@ namespace FenvoBex
 
             previousHealthRegen = shared.m_foodRegen;
             // A regen already at 2 counts as not changed, so the caller logs nothing.
-            if (Mathf.Approximately(previousHealthRegen, 2f))
+            if (Mathf.Approximately(previousHealthRegen, MuckshakeHealthRegen))
                 return false;
             // Only the first value seen is recorded as vanilla, so applying again after the value
             // is already 2 never overwrites the original.
             if (!s_vanillaMuckshakeRegen.ContainsKey(shared))
                 s_vanillaMuckshakeRegen[shared] = shared.m_foodRegen;
             // This writes shared item data, so every instance using it sees the new regen.
-            shared.m_foodRegen = 2f;
+            shared.m_foodRegen = MuckshakeHealthRegen;
 
             return true;
         }
@@ -729,7 +729,7 @@ namespace FenvoBex
             s_buildPieceMarkerIconCount = icons.Count;
             s_buildPieceMarkerSeenVersion = s_buildPieceSeenVersion;
             s_buildPieceMarkerEnabled = enabled;
-            s_nextBuildPieceMarkerRefresh = Time.unscaledTime + 0.5f;
+            s_nextBuildPieceMarkerRefresh = Time.unscaledTime + BuildPieceMarkerRefreshInterval;
 
             for (int i = 0; i < icons.Count; i++)
             {

@@ -554,25 +554,25 @@ namespace FenvoBex
             // keeps its own cost.
             if (pickaxeName.Contains("blackmetal"))
             {
-                staminaCost = 10f;
+                staminaCost = BlackMetalPickaxeStaminaCost;
                 return true;
             }
 
             if (pickaxeName.Contains("bronze"))
             {
-                staminaCost = 7f;
+                staminaCost = BronzePickaxeStaminaCost;
                 return true;
             }
 
             if (pickaxeName.Contains("antler"))
             {
-                staminaCost = 6f;
+                staminaCost = AntlerPickaxeStaminaCost;
                 return true;
             }
 
             if (pickaxeName.Contains("iron"))
             {
-                staminaCost = 8f;
+                staminaCost = IronPickaxeStaminaCost;
                 return true;
             }
 
@@ -779,7 +779,7 @@ namespace FenvoBex
 
                 // Already at 40, so there is nothing to change or log. This also keeps repeated
                 // calls from overwriting the captured original.
-                if (Mathf.Approximately(shared.m_food, 40f))
+                if (Mathf.Approximately(shared.m_food, PulledBearHealth))
                 {
                     return;
                 }
@@ -793,8 +793,8 @@ namespace FenvoBex
                     s_vanillaPulledBearHealth = previousFood;
                 }
 
-                shared.m_food = 40f;
-                Log?.LogInfo($"[FenvoBex] Updated Pulled Bear health from {previousFood:0.#} to {40f:0.#}.");
+                shared.m_food = PulledBearHealth;
+                Log?.LogInfo($"[FenvoBex] Updated Pulled Bear health from {previousFood:0.#} to {PulledBearHealth:0.#}.");
             }
             catch (System.Exception ex)
             {

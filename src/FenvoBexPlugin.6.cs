@@ -170,7 +170,7 @@ namespace FenvoBex
         {
             // Marking dirty only pushes the save deadline 2 seconds past the latest change, so a
             // burst of changes ends in one save instead of one save per change.
-            s_resourceTrackerNextSaveTime = Time.realtimeSinceStartup + 2f;
+            s_resourceTrackerNextSaveTime = Time.realtimeSinceStartup + ResourceTrackerSaveDebounceSeconds;
         }
 
         private static void PushResourceDropContext(DropTable dropTable, HitData hit, out ResourceDropContext context)

@@ -821,13 +821,13 @@ namespace FenvoBex
 
             // Logs once at 5 seconds so the missing-object details are recorded before any
             // recovery at 10 seconds changes the state.
-            if (!s_loggedStuckTeleport && teleportTimer >= 5f)
+            if (!s_loggedStuckTeleport && teleportTimer >= NonDistantTeleportStuckLogSeconds)
             {
                 s_loggedStuckTeleport = true;
                 LogStuckTeleport(player, teleportTimer, teleportTarget);
             }
 
-            if (!s_recoveredStuckTeleport && teleportTimer >= 10f)
+            if (!s_recoveredStuckTeleport && teleportTimer >= NonDistantTeleportRecoverySeconds)
             {
                 // Keeps retrying every call until a recovery succeeds, for example while the
                 // target zone is still loading.
@@ -937,7 +937,7 @@ namespace FenvoBex
                 var prefabName = prefab != null ? CleanPrefabName(prefab.name) : $"hash:{prefabHash}";
                 entries.Add($"{prefabName}@{zdo.GetPosition()} [{zdo}]");
                 // Stops after 8 entries to keep the warning to a single short line.
-                if (entries.Count >= 8)
+                if (entries.Count >= MaxLoggedMissingTeleportObjects)
                 {
                     break;
                 }

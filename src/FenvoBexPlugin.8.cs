@@ -160,9 +160,9 @@ namespace FenvoBex
                         "[FenvoBex] Updated knockback on " +
                         adjustedCount +
                         " maces to base force " +
-                        40f.ToString("0.#") +
+                        WeaponKnockbackBaseForce.ToString("0.#") +
                         " and secondary force multiplier " +
-                        4f.ToString("0.#") +
+                        WeaponKnockbackSecondaryForceMultiplier.ToString("0.#") +
                         ".");
                 }
             }
@@ -197,9 +197,8 @@ namespace FenvoBex
                 };
             }
 
-            // These two numbers must stay in step with the values printed in the log message in
-            // ApplyWeaponKnockbackTweaks.
-            return SetWeaponKnockback(shared, 40f, 4f);
+            // The same two constants are printed in the log message in ApplyWeaponKnockbackTweaks.
+            return SetWeaponKnockback(shared, WeaponKnockbackBaseForce, WeaponKnockbackSecondaryForceMultiplier);
         }
 
         private static bool TryRestoreWeaponKnockbackTweak(ObjectDB objectDb, string prefabName)
@@ -329,16 +328,16 @@ namespace FenvoBex
             // Anything other than the three known wood prefabs returns false, and kind is left as
             // Wood.
             kind = WoodFuel.Wood;
-            string noClone = CleanPrefabName(item != null ? item.name : null);
-            if (noClone == "RoundLog")
+            string prefabName = CleanPrefabName(item != null ? item.name : null);
+            if (prefabName == "RoundLog")
             {
                 kind = WoodFuel.CoreWood;
             }
-            else if (noClone == "ElderBark")
+            else if (prefabName == "ElderBark")
             {
                 kind = WoodFuel.AncientBark;
             }
-            else if (noClone != "Wood")
+            else if (prefabName != "Wood")
             {
                 return false;
             }
@@ -504,17 +503,17 @@ namespace FenvoBex
                 };
             }
 
-            WearNTear wornByTime = go.GetComponent<WearNTear>();
-            if (wornByTime != null)
+            WearNTear wearNTear = go.GetComponent<WearNTear>();
+            if (wearNTear != null)
             {
                 return new ClearCandidate
                 {
                     Root = go,
                     RootName = rootName,
                     ComponentType = "WearNTear",
-                    HitEffect = wornByTime.m_hitEffect,
-                    DestroyEffect = wornByTime.m_destroyedEffect,
-                    MinToolTier = wornByTime.m_minToolTier
+                    HitEffect = wearNTear.m_hitEffect,
+                    DestroyEffect = wearNTear.m_destroyedEffect,
+                    MinToolTier = wearNTear.m_minToolTier
                 };
             }
 

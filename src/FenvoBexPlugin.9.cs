@@ -788,7 +788,7 @@ namespace FenvoBex {
             }
 
             s_lastTrackedSceneInstanceSanitizeFrame = Time.frameCount;
-            s_nextTrackedSceneInstanceScanTime = Time.unscaledTime + 0.5f;
+            s_nextTrackedSceneInstanceScanTime = Time.unscaledTime + TrackedSceneInstanceScanInterval;
 
             var instances = s_zNetSceneInstancesRef(scene);
             if (instances == null || instances.Count == 0) {

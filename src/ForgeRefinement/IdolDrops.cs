@@ -114,7 +114,7 @@ namespace FenvoBex.ForgeRefinement
         /// Scales a stack, capped at the item's max stack size (at least 1).
         /// </summary>
         public static int ScaleStack(int stack, int maxStack) =>
-            Math.Min(stack * 3, Math.Max(maxStack, 1));
+            Math.Min(stack * Multiplier, Math.Max(maxStack, 1));
 
         /// <summary>
         /// Keys must match prefab names exactly, including case.
