@@ -334,12 +334,12 @@ namespace FenvoBex
     internal sealed class WoodFireTint : MonoBehaviour
     {
         private ParticleSystem[] particles;
-        private ParticleSystem.MinMaxGradient[] originalParticles;
+        private ParticleSystem.MinMaxGradient[] originalStartColors;
         private ParticleSystem.MinMaxGradient[] originalLifetimeColors;
         private ParticleShape[] originalShapes;
         private FireFuel.FireVisualMaterials materials;
         private Light[] lights;
-        private Color[] originalLights;
+        private Color[] originalLightColors;
         private float[] originalRanges;
         private FireFuel.WoodFuel? current;
         private bool currentEnabled;
@@ -372,7 +372,7 @@ namespace FenvoBex
             {
                 var roots = new GameObject[] { fire.m_enabledObject, fire.m_enabledObjectLow, fire.m_enabledObjectHigh };
                 var found = new List<ParticleSystem>();
-                var lightsCache = new List<Light>();
+                var foundLights = new List<Light>();
                 foreach (var root in roots)
                 {
                     if (root == null) continue;
@@ -384,19 +384,19 @@ namespace FenvoBex
                         if (!label.Contains("smok") && !label.Contains("steam") && !found.Contains(particle)) found.Add(particle);
                     }
                     foreach (var light in root.GetComponentsInChildren<Light>(true))
-                        if (!lightsCache.Contains(light)) lightsCache.Add(light);
+                        if (!foundLights.Contains(light)) foundLights.Add(light);
                 }
                 particles = found.ToArray();
-                lights = lightsCache.ToArray();
-                originalParticles = new ParticleSystem.MinMaxGradient[particles.Length];
+                lights = foundLights.ToArray();
+                originalStartColors = new ParticleSystem.MinMaxGradient[particles.Length];
                 originalLifetimeColors = new ParticleSystem.MinMaxGradient[particles.Length];
                 originalShapes = new ParticleShape[particles.Length];
-                originalLights = new Color[lights.Length];
+                originalLightColors = new Color[lights.Length];
                 originalRanges = new float[lights.Length];
                 for (var i = 0; i < particles.Length; i++)
                 {
                     var main = particles[i].main;
-                    originalParticles[i] = main.startColor;
+                    originalStartColors[i] = main.startColor;
                     originalLifetimeColors[i] = particles[i].colorOverLifetime.color;
                     originalShapes[i] = new ParticleShape
                     {
@@ -409,7 +409,7 @@ namespace FenvoBex
                         MaxParticles = main.maxParticles
                     };
                 }
-                for (var i = 0; i < lights.Length; i++) { originalLights[i] = lights[i].color; originalRanges[i] = lights[i].range; }
+                for (var i = 0; i < lights.Length; i++) { originalLightColors[i] = lights[i].color; originalRanges[i] = lights[i].range; }
                 materials = new FireFuel.FireVisualMaterials(fire, particles);
             }
             // Nothing is redone when the fuel, the enabled flag and the tuning revision all match
@@ -423,7 +423,7 @@ namespace FenvoBex
                 // Pine works as a marker for "leave untinted". Oak works as a marker for
                 // "neutralise", and is used only when recolouring is on and the materials reported
                 // success.
-                main.startColor = Tint(originalParticles[i], active && colored ? FireFuel.WoodFuel.Oak : FireFuel.WoodFuel.Pine);
+                main.startColor = Tint(originalStartColors[i], active && colored ? FireFuel.WoodFuel.Oak : FireFuel.WoodFuel.Pine);
                 var lifetime = particles[i].colorOverLifetime;
                 lifetime.color = Tint(originalLifetimeColors[i], active && colored ? FireFuel.WoodFuel.Oak : FireFuel.WoodFuel.Pine);
                 var shape = originalShapes[i];
@@ -444,7 +444,7 @@ namespace FenvoBex
             for (var i = 0; i < lights.Length; i++)
             {
                 if (lights[i] == null) continue;
-                lights[i].color = enabled && colored ? LightColor(originalLights[i], kind) : originalLights[i];
+                lights[i].color = enabled && colored ? LightColor(originalLightColors[i], kind) : originalLightColors[i];
                 // Range is scaled from the recorded original, so 8 × 1.5 gives 12, and turning the
                 // feature off puts back exactly 8.
                 lights[i].range = originalRanges[i] * (enabled ? FireTuning.Get(kind, 9) : 1f);

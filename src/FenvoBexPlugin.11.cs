@@ -248,9 +248,9 @@ namespace FenvoBex
         /// </summary>
         private static readonly Dictionary<GameObject, TerrainRadii> s_vanillaTerrainRadii =
             new Dictionary<GameObject, TerrainRadii>();
-        private static readonly BindingFlags s_nonPublicInstanceFlags =
+        private static readonly BindingFlags s_anyVisibilityInstanceFlags =
             BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-        private static readonly BindingFlags s_nonPublicTypeFlags =
+        private static readonly BindingFlags s_anyVisibilityTypeFlags =
             BindingFlags.Public | BindingFlags.NonPublic;
         private static readonly FenvoBexCompendiumEntry[] s_fenvoBexCompendiumEntries =
         { new FenvoBexCompendiumEntry("valheimbutbetter", "ValheimButBetter",
@@ -712,7 +712,7 @@ namespace FenvoBex
 
         private static readonly List<Vector3> s_haldorCandidatePositions =
             new List<Vector3>();
-        private static bool s_haldorSpawned = false;
+        private static bool s_haldorLocated = false;
         #region Hoe clearing
         /// <summary>
         /// Root object names the flint hoe can clear, matched case-insensitively. The bronze hoe

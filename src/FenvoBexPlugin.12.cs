@@ -50,10 +50,9 @@ namespace FenvoBex
                 }
 
                 float healthAfter = __instance.GetHealth();
-                // A lethal hit never grunts. The health drop must also exceed
-                // TeleportTrackingPositionEpsilon, so 80 to 75 plays the sound but a drop smaller
-                // than that value does not.
-                if (healthAfter <= 0f || (__state - healthAfter) <= TeleportTrackingPositionEpsilon)
+                // A lethal hit never grunts. The health drop must also exceed 0.1, so 80 to 75
+                // plays the sound but a drop smaller than that does not.
+                if (healthAfter <= 0f || (__state - healthAfter) <= 0.1f)
                 {
                     return;
                 }
@@ -125,7 +124,7 @@ namespace FenvoBex
         {
             /// <summary>
             /// The terrain hit is recorded here, before the TerrainOp is placed, so the OnPlaced
-            /// prefix at 122 can act on it.
+            /// prefix below can act on it.
             /// </summary>
             private static void Prefix(Vector3 hitPoint, GameObject prefab, Character character, ItemDrop.ItemData weapon)
             {
@@ -342,11 +341,11 @@ namespace FenvoBex
                     {
                         if (parsed >= 0 && parsed <= 4)
                         {
-                            Minimap.PinType t;
+                            Minimap.PinType parsedPinType;
                             // Guards against an IconN name that is missing from the enum.
-                            if (Enum.TryParse("Icon" + parsed.ToString(), out t))
+                            if (Enum.TryParse("Icon" + parsed.ToString(), out parsedPinType))
                             {
-                                pinType = t;
+                                pinType = parsedPinType;
                                 pinIndex = parsed;
                             }
                         }
@@ -440,7 +439,7 @@ namespace FenvoBex
 
                 try
                 {
-                    Minimap m = Minimap.instance;
+                    Minimap minimap = Minimap.instance;
 
                     FieldInfo pinListField =
                         typeof(Minimap).GetField("m_pins", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -451,7 +450,7 @@ namespace FenvoBex
                         return;
                     }
 
-                    List<Minimap.PinData> pins = pinListField.GetValue(m) as List<Minimap.PinData>;
+                    List<Minimap.PinData> pins = pinListField.GetValue(minimap) as List<Minimap.PinData>;
                     if (pins == null)
                     {
                         Log?.LogWarning("[FenvoBex] Minimap.m_pins is null or of unexpected type.");
@@ -474,7 +473,7 @@ namespace FenvoBex
                     // m_pins while enumerating it would invalidate the foreach.
                     foreach (Minimap.PinData pin in deathPins)
                     {
-                        m.RemovePin(pin);
+                        minimap.RemovePin(pin);
                     }
 
                     if (Chat.instance != null)
@@ -672,7 +671,7 @@ namespace FenvoBex
                 amount = this.StaticRequirementPrefabNames != null
                     && this.StaticRequirementPrefabNames.Contains(requirementPrefabName)
                     ? vanillaAmount
-                    : vanillaAmount * 5;
+                    : vanillaAmount * AmmoRecipeBatchScaleFactor;
                 return true;
             }
         }
@@ -783,14 +782,14 @@ namespace FenvoBex
                 }
 
                 Rigidbody body = __instance.GetComponent<Rigidbody>();
-                if (body == null || body.mass <= 10f)
+                if (body == null || body.mass <= CreaturePushbackMassBaseline)
                 {
                     return;
                 }
 
-                float massStep = body.mass / 10f;
+                float massStep = body.mass / CreaturePushbackMassBaseline;
                 float pushMultiplier = 1f + (Mathf.Log(massStep, 2f) * CreaturePushbackMassLogStrength);
-                pushForce *= Mathf.Min(pushMultiplier, 2f);
+                pushForce *= Mathf.Min(pushMultiplier, CreaturePushbackMaxMultiplier);
             }
         }
 
@@ -813,7 +812,7 @@ namespace FenvoBex
                     return true;
                 }
 
-                // Stale loaded-weapon state is cleared before it is read, so the comparison at 733
+                // Stale loaded-weapon state is cleared before it is read, so the comparison below
                 // uses the current value.
                 ClearInvalidLoadedWeapon(__instance);
                 ItemDrop.ItemData loadedWeapon = GetLoadedWeapon(__instance);

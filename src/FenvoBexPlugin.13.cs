@@ -493,7 +493,7 @@ namespace FenvoBex
 
                     // Force two extra copies after the index being visited, so they
                     // are not processed as additional matches.
-                    for (int copy = 1; copy < 3; copy++)
+                    for (int copy = 1; copy < ForgeRefinement.IdolDrops.Multiplier; copy++)
                     {
                         __result.Insert(i + 1, drop);
                     }
@@ -681,12 +681,12 @@ namespace FenvoBex
                     // The replacement call consumes the item reference that was already on the
                     // stack, so the field address load and the ToString call become one call that
                     // returns the label string.
-                    CodeInstruction text = new CodeInstruction(OpCodes.Call, label);
+                    CodeInstruction labelCall = new CodeInstruction(OpCodes.Call, label);
                     // Jump labels and exception blocks attached to the replaced instruction are
                     // moved over, or branches into this spot would lose their target.
-                    text.labels.AddRange(result[i].labels);
-                    text.blocks.AddRange(result[i].blocks);
-                    result[i] = text;
+                    labelCall.labels.AddRange(result[i].labels);
+                    labelCall.blocks.AddRange(result[i].blocks);
+                    result[i] = labelCall;
                     result.RemoveAt(i + 1);
                     replaced++;
                 }

@@ -491,9 +491,9 @@ namespace FenvoBex
                 // This is the icon's right edge and its bottom edge relative to its pivot. For
                 // example, with a 32x32 icon and pivot (0.5, 0.5) at (0, 0) the point is (16,
                 // -16), and the label goes at (14, -12).
-                Vector2 topRightCorner = icon.anchoredPosition +
+                Vector2 bottomRightCorner = icon.anchoredPosition +
                     new Vector2(icon.rect.width * (1f - icon.pivot.x), -icon.rect.height * icon.pivot.y);
-                countdownRect.anchoredPosition = topRightCorner + new Vector2(-2f, 4f);
+                countdownRect.anchoredPosition = bottomRightCorner + new Vector2(-2f, 4f);
             }
         }
 

@@ -392,13 +392,13 @@ namespace FenvoBex
 
             public void GetAvailablePiecesWithTag(int tagId, PieceTable table, IList<Piece> resultOut)
             {
-                PieceTable tableOut = FenvoBexPlugin.BronzeHoePrefab?.GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces;
-                if (tableOut == null)
+                PieceTable hoeTable = FenvoBexPlugin.BronzeHoePrefab?.GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces;
+                if (hoeTable == null)
                 {
                     return;
                 }
 
-                foreach (GameObject gameObject in tableOut.m_pieces)
+                foreach (GameObject gameObject in hoeTable.m_pieces)
                 {
                     if (gameObject == null || gameObject.name == "piece_groundtorch_wood_hoe")
                     {
@@ -635,20 +635,20 @@ namespace FenvoBex
                 ref int ___m_currentPieceList, ref int ___m_currentTagId, PieceTable ___m_currentBuildTool,
                 GUIFramework.GuiInputField ___m_searchField)
             {
-                bool configured = IsHoemmerBuildTool();
+                bool isHoemmerTool = IsHoemmerBuildTool();
                 HoemmerMenuTab tabConfiguration = __instance.GetComponent<HoemmerMenuTab>();
-                if (tabConfiguration == null && configured)
+                if (tabConfiguration == null && isHoemmerTool)
                 {
                     tabConfiguration = __instance.gameObject.AddComponent<HoemmerMenuTab>();
                 }
 
                 if (tabConfiguration != null)
                 {
-                    tabConfiguration.Configure(__instance, configured, ___m_pieceLists,
+                    tabConfiguration.Configure(__instance, isHoemmerTool, ___m_pieceLists,
                         ___m_tabButtons, ___m_tabContainer, ___m_tabHandler);
                 }
 
-                if (configured)
+                if (isHoemmerTool)
                 {
                     tabConfiguration.RememberSelection();
                     // The selected list, tag and search are reset when the menu was closed or the

@@ -623,9 +623,9 @@ namespace FenvoBex
                             // The session flag is read before it is set, so the "first" log line
                             // appears only on the first sighting, while the banner logic below
                             // runs on every call.
-                            bool firstThisSession = !s_haldorSpawned;
+                            bool firstThisSession = !s_haldorLocated;
                             Vector3 haldorPosition = kvp.Key;
-                            s_haldorSpawned = true;
+                            s_haldorLocated = true;
 
                             if (firstThisSession)
                             {
