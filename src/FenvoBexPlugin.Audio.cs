@@ -28,11 +28,11 @@ public partial class FenvoBexPlugin : BaseUnityPlugin
     /// </summary>
     internal static float GetHaldorSenseRadius() => HaldorSenseRadius is null ? 600f : Mathf.Max(0f, HaldorSenseRadius.Value);
     internal static float GetPickaxeBedrockAudioVolume() => PickaxeBedrockCandidateLifetimeSeconds * (PickaxeBedrockAudioVolume is null ? 1f : Mathf.Clamp01(PickaxeBedrockAudioVolume.Value));
-    internal static int GetFlintHoeClearTargetCap() => FlintHoeClearTargetCapConfig is null ? 1 : Mathf.Max(0, FlintHoeClearTargetCapConfig.Value);
-    internal static int GetBronzeHoeClearTargetCap() => BronzeHoeClearTargetCapConfig is null ? 2 : Mathf.Max(0, BronzeHoeClearTargetCapConfig.Value);
-    internal static float GetPickaxeDirtOnlyRefundFraction() => PickaxeDirtOnlyRefundFraction is null ? 0.5f : Mathf.Clamp01(PickaxeDirtOnlyRefundFraction.Value);
-    internal static float GetStoneOvenDoorTriggerRadius() => StoneOvenDoorTriggerRadius is null ? StoneOvenDoorTriggerRadiusDefault : Mathf.Clamp(StoneOvenDoorTriggerRadius.Value, TeleportTrackingPositionEpsilon, 5f);
-    internal static float GetStoneOvenDoorCloseDelaySeconds() => StoneOvenDoorCloseDelaySeconds is null ? 5f : Mathf.Clamp(StoneOvenDoorCloseDelaySeconds.Value, 0f, SailingDeadZoneHalfAngle);
+    internal static int GetFlintHoeClearTargetCap() => FlintHoeClearTargetCapConfig is null ? FlintHoeClearTargetCap : Mathf.Max(0, FlintHoeClearTargetCapConfig.Value);
+    internal static int GetBronzeHoeClearTargetCap() => BronzeHoeClearTargetCapConfig is null ? BronzeHoeClearTargetCap : Mathf.Max(0, BronzeHoeClearTargetCapConfig.Value);
+    internal static float GetPickaxeDirtOnlyRefundFraction() => PickaxeDirtOnlyRefundFraction is null ? DirtOnlyRefundFraction : Mathf.Clamp01(PickaxeDirtOnlyRefundFraction.Value);
+    internal static float GetStoneOvenDoorTriggerRadius() => StoneOvenDoorTriggerRadius is null ? StoneOvenDoorTriggerRadiusDefault : Mathf.Clamp(StoneOvenDoorTriggerRadius.Value, 0.1f, 5f);
+    internal static float GetStoneOvenDoorCloseDelaySeconds() => StoneOvenDoorCloseDelaySeconds is null ? StoneOvenDoorCloseDelayDefaultSeconds : Mathf.Clamp(StoneOvenDoorCloseDelaySeconds.Value, 0f, 30f);
 
     /// <summary>
     /// Must run before any getter is expected to return configured values. Until then every getter
@@ -40,7 +40,7 @@ public partial class FenvoBexPlugin : BaseUnityPlugin
     /// </summary>
     private void BindConfigEntries()
     {
-        BrightnessPercent = Config.Bind("Visuals", "BrightnessPercent", AmmoRecipeBatchTargetAmount, new ConfigDescription("Screen brightness percentage. 100 preserves normal brightness; changes apply immediately.", new AcceptableValueRange<int>(50, 200)));
+        BrightnessPercent = Config.Bind("Visuals", "BrightnessPercent", 100, new ConfigDescription("Screen brightness percentage. 100 preserves normal brightness; changes apply immediately.", new AcceptableValueRange<int>(50, 200)));
         EnableGroundPickupClearing = Config.Bind("Features", "GroundPickupClearing", true, "Permanently remove branch and loose-stone pickup spots when laying dirt or paved paths or placing building pieces over them. Includes already-picked spots. Disabling stops future clearing; removed spots stay removed.");
         EnableWoodFireColors = Config.Bind("Features", "WoodFireColors", true, "Subtly tint wood fires according to the fuel currently burning, in insertion order. Fuel tracking continues when colors are disabled.");
         EnableAlternateFireFuel = Config.Bind("Features", "AlternateFireFuel", true, "Let wood-burning fires use Core Wood or Ancient Bark when you carry no regular Wood, or when you add those directly.");
@@ -77,11 +77,11 @@ public partial class FenvoBexPlugin : BaseUnityPlugin
         EnablePlayerDeathSfx = Config.Bind("Features", "PlayerDeathSfx", true, "Play player death SFX.");
         HaldorSenseRadius = Config.Bind("Tuning", "HaldorSenseRadius", 600f, new ConfigDescription("Distance in meters for the lighter Haldor direction sense message.", new AcceptableValueRange<float>(50f, 2000f)));
         PickaxeBedrockAudioVolume = Config.Bind("Tuning", "PickaxeBedrockAudioVolume", 1f, new ConfigDescription("Volume multiplier for the custom pickaxe bedrock audio.", new AcceptableValueRange<float>(0f, 1f)));
-        FlintHoeClearTargetCapConfig = Config.Bind("Tuning", "FlintHoeClearTargetCap", 1, new ConfigDescription("Maximum brush objects the Flint Hoe can clear per click.", new AcceptableValueRange<int>(0, 20)));
-        BronzeHoeClearTargetCapConfig = Config.Bind("Tuning", "BronzeHoeClearTargetCap", 2, new ConfigDescription("Maximum brush objects the Bronze Hoe and Hømmer can clear per click.", new AcceptableValueRange<int>(0, 20)));
-        PickaxeDirtOnlyRefundFraction = Config.Bind("Tuning", "PickaxeDirtOnlyRefundFraction", 0.5f, new ConfigDescription("Fraction of paid pickaxe stamina refunded when the swing only hits dirt.", new AcceptableValueRange<float>(0f, 1f)));
-        StoneOvenDoorTriggerRadius = Config.Bind("Tuning", "StoneOvenDoorTriggerRadius", StoneOvenDoorTriggerRadiusDefault, new ConfigDescription("Stone oven hatch proximity radius in meters. Vanilla is 2.", new AcceptableValueRange<float>(TeleportTrackingPositionEpsilon, 5f)));
-        StoneOvenDoorCloseDelaySeconds = Config.Bind("Tuning", "StoneOvenDoorCloseDelaySeconds", 5f, new ConfigDescription("Seconds the stone oven hatch waits before closing after the last nearby player leaves.", new AcceptableValueRange<float>(0f, SailingDeadZoneHalfAngle)));
+        FlintHoeClearTargetCapConfig = Config.Bind("Tuning", "FlintHoeClearTargetCap", FlintHoeClearTargetCap, new ConfigDescription("Maximum brush objects the Flint Hoe can clear per click.", new AcceptableValueRange<int>(0, 20)));
+        BronzeHoeClearTargetCapConfig = Config.Bind("Tuning", "BronzeHoeClearTargetCap", BronzeHoeClearTargetCap, new ConfigDescription("Maximum brush objects the Bronze Hoe and Hømmer can clear per click.", new AcceptableValueRange<int>(0, 20)));
+        PickaxeDirtOnlyRefundFraction = Config.Bind("Tuning", "PickaxeDirtOnlyRefundFraction", DirtOnlyRefundFraction, new ConfigDescription("Fraction of paid pickaxe stamina refunded when the swing only hits dirt.", new AcceptableValueRange<float>(0f, 1f)));
+        StoneOvenDoorTriggerRadius = Config.Bind("Tuning", "StoneOvenDoorTriggerRadius", StoneOvenDoorTriggerRadiusDefault, new ConfigDescription("Stone oven hatch proximity radius in meters. Vanilla is 2.", new AcceptableValueRange<float>(0.1f, 5f)));
+        StoneOvenDoorCloseDelaySeconds = Config.Bind("Tuning", "StoneOvenDoorCloseDelaySeconds", StoneOvenDoorCloseDelayDefaultSeconds, new ConfigDescription("Seconds the stone oven hatch waits before closing after the last nearby player leaves.", new AcceptableValueRange<float>(0f, 30f)));
     }
     /// <summary>
     /// Marks every enabled "sfx_" prefab in the list to attach to its spawner, so the sound moves
@@ -190,15 +190,13 @@ public partial class FenvoBexPlugin : BaseUnityPlugin
     /// afterwards. The original is saved per instance ID, and only on the first alerted call. A
     /// later alerted call therefore cannot overwrite the saved original with the alerted list.
     /// </summary>
-    private static void SetDeerAlertedIdleSoundState(BaseAI? ai, bool alerted)
+    private static void SetDeerAlertedIdleSoundState(BaseAI? deer, bool alerted)
     {
-        var deer = ai;
         if (!IsDeerIdleSoundTarget(deer))
         {
             return;
         }
 
-        deer = deer!;
         var deerId = deer.GetInstanceID();
         if (alerted)
         {
@@ -538,11 +536,11 @@ public partial class FenvoBexPlugin : BaseUnityPlugin
 
         switch (sfxType)
         {
-            case 0:
+            case PlayerSfxDamageGrunt:
                 TryPlayPlayerDamageGrunt(player, variant);
                 break;
 
-            case 1:
+            case PlayerSfxDeathSplat:
                 TryPlayPlayerDeathSplat(player);
                 break;
         }
@@ -581,7 +579,7 @@ public partial class FenvoBexPlugin : BaseUnityPlugin
         }
 
         Instance._lastFallDamageGruntTime = Time.unscaledTime;
-        networkView.InvokeRPC(ZNetView.Everybody, PlayerSfxRpcName, 0, UnityEngine.Random.Range(0, variantCount));
+        networkView.InvokeRPC(ZNetView.Everybody, PlayerSfxRpcName, PlayerSfxDamageGrunt, UnityEngine.Random.Range(0, variantCount));
     }
     internal static void TryBroadcastPlayerDeathSplat(Player? player)
     {
@@ -591,7 +589,7 @@ public partial class FenvoBexPlugin : BaseUnityPlugin
         }
 
         // The death sound is limited to once every 0.5 real seconds.
-        if (Time.unscaledTime - Instance._lastDeathSplatTime < 0.5f)
+        if (Time.unscaledTime - Instance._lastDeathSplatTime < DeathSplatMinRepeatSeconds)
         {
             return;
         }
@@ -603,7 +601,7 @@ public partial class FenvoBexPlugin : BaseUnityPlugin
         }
 
         Instance._lastDeathSplatTime = Time.unscaledTime;
-        networkView.InvokeRPC(ZNetView.Everybody, PlayerSfxRpcName, 1, 0);
+        networkView.InvokeRPC(ZNetView.Everybody, PlayerSfxRpcName, PlayerSfxDeathSplat, 0);
     }
     /// <summary>
     /// The feature flag is checked on the receiving side, so each machine's own setting decides
@@ -725,7 +723,7 @@ public partial class FenvoBexPlugin : BaseUnityPlugin
             yield break;
         }
 
-        var assetsDirectory = Path.Combine(pluginDirectory, "Assets");
+        var assetsDirectory = Path.Combine(pluginDirectory, PickaxeBedrockAudioFolderName);
         if (!Directory.Exists(assetsDirectory))
         {
             Log?.LogWarning($"[FenvoBex] Missing pickaxe bedrock audio directory: {assetsDirectory}");
@@ -785,7 +783,7 @@ public partial class FenvoBexPlugin : BaseUnityPlugin
         // ".../plugins/X/Assets/Rock/hit.mp3" becomes "Assets/Rock/hit.mp3", and groupName becomes
         // "Rock". When there is no marker, the full path is kept.
         var filePathRelativeToPlugin = filePath;
-        var marker = Path.DirectorySeparatorChar + "Assets" + Path.DirectorySeparatorChar;
+        var marker = Path.DirectorySeparatorChar + PickaxeBedrockAudioFolderName + Path.DirectorySeparatorChar;
         var markerIndex = filePath.LastIndexOf(marker, StringComparison.OrdinalIgnoreCase);
         if (markerIndex >= 0)
         {
@@ -830,13 +828,13 @@ public partial class FenvoBexPlugin : BaseUnityPlugin
             return false;
         }
 
-        var frameCount = Math.Max(1, sampleRate / 100);
-        var windowCount = (clip.samples + frameCount - 1) / frameCount;
+        var framesPerWindow = Math.Max(1, sampleRate / 100);
+        var windowCount = (clip.samples + framesPerWindow - 1) / framesPerWindow;
         var windowRms = new float[windowCount];
         for (var window = 0; window < windowCount; window++)
         {
-            var first = window * frameCount * channels;
-            var last = Math.Min(samples.Length, first + frameCount * channels);
+            var first = window * framesPerWindow * channels;
+            var last = Math.Min(samples.Length, first + framesPerWindow * channels);
             double sum = 0;
             for (var i = first; i < last; i++)
             {
@@ -855,8 +853,8 @@ public partial class FenvoBexPlugin : BaseUnityPlugin
         var loudness = threshold = peakRms * 0.1f;
         var firstLoud = Array.FindIndex(windowRms, rms => rms >= loudness);
         var lastLoud = Array.FindLastIndex(windowRms, rms => rms >= loudness);
-        startSeconds = firstLoud * frameCount / (float)sampleRate;
-        endSeconds = Math.Min(clip.samples, (lastLoud + 1) * frameCount) / (float)sampleRate;
+        startSeconds = firstLoud * framesPerWindow / (float)sampleRate;
+        endSeconds = Math.Min(clip.samples, (lastLoud + 1) * framesPerWindow) / (float)sampleRate;
         return true;
     }
 }

@@ -450,8 +450,8 @@ public partial class FenvoBexPlugin : BaseUnityPlugin
 
         // Identified by the networked prefab hash, not by name, so renamed or cloned instances
         // still match.
-        int prefab = view.GetZDO().GetPrefab();
-        return prefab == s_pickableBranchHash || prefab == s_pickableStoneHash;
+        int prefabHash = view.GetZDO().GetPrefab();
+        return prefabHash == s_pickableBranchHash || prefabHash == s_pickableStoneHash;
     }
 
     private static void ClearGroundDebris(Func<Vector3, bool> contains)
@@ -555,17 +555,17 @@ public partial class FenvoBexPlugin : BaseUnityPlugin
         // Must run first so the discovered key matches the current world before it is looked up.
         EnsureHaldorSenseWorldState();
 
-        // Once discovered in this world the player is never prompted again; the spawned flag also
+        // Once discovered in this world the player is never prompted again; the located flag also
         // stops candidate rescans.
         if (HasDiscoveredHaldorThisWorld())
         {
-            s_haldorSpawned = true;
+            s_haldorLocated = true;
             return;
         }
 
         EnsureHaldorCandidatesCached();
         // No candidates yet means the scan is still backing off or found no vendor locations.
-        if (s_haldorSpawned || s_haldorCandidatePositions.Count == 0)
+        if (s_haldorLocated || s_haldorCandidatePositions.Count == 0)
         {
             return;
         }
@@ -643,7 +643,7 @@ public partial class FenvoBexPlugin : BaseUnityPlugin
         s_haldorCandidatePositions.Clear();
         s_haldorNextCandidateScan = 0f;
         s_haldorCandidateScanFailed = false;
-        s_haldorSpawned = false;
+        s_haldorLocated = false;
         if (Instance != null)
         {
             Instance._wasInsideHaldorPotentialRadius = false;
@@ -655,7 +655,7 @@ public partial class FenvoBexPlugin : BaseUnityPlugin
     private static void ClearHaldorSenseWorldState()
     {
         // Already clear; skip to avoid repeated work every frame while no world is loaded.
-        if (!s_haldorSenseWorldUid.HasValue && s_haldorCandidatePositions.Count == 0 && !s_haldorSpawned && s_haldorNextCandidateScan == 0f)
+        if (!s_haldorSenseWorldUid.HasValue && s_haldorCandidatePositions.Count == 0 && !s_haldorLocated && s_haldorNextCandidateScan == 0f)
         {
             return;
         }
@@ -666,7 +666,7 @@ public partial class FenvoBexPlugin : BaseUnityPlugin
         s_haldorCandidatePositions.Clear();
         s_haldorNextCandidateScan = 0f;
         s_haldorCandidateScanFailed = false;
-        s_haldorSpawned = false;
+        s_haldorLocated = false;
         if (Instance != null)
         {
             Instance._wasInsideHaldorPotentialRadius = false;
@@ -676,14 +676,14 @@ public partial class FenvoBexPlugin : BaseUnityPlugin
     private static void EnsureHaldorCandidatesCached()
     {
         // Scans only when nothing is cached and the backoff time has passed.
-        if (s_haldorSpawned || s_haldorCandidatePositions.Count > 0 || Time.realtimeSinceStartup < s_haldorNextCandidateScan)
+        if (s_haldorLocated || s_haldorCandidatePositions.Count > 0 || Time.realtimeSinceStartup < s_haldorNextCandidateScan)
         {
             return;
         }
 
-        // The rescan backoff reuses SailingDeadZoneHalfAngle as a delay in seconds, so changing
-        // that constant also changes how often an empty candidate list is retried.
-        s_haldorNextCandidateScan = Time.realtimeSinceStartup + SailingDeadZoneHalfAngle;
+        // The rescan backoff is 30 seconds, so an empty candidate list is retried at most that
+        // often.
+        s_haldorNextCandidateScan = Time.realtimeSinceStartup + 30f;
 
         // The next-scan time is set before this check, so a missing zone system is retried only
         // after the backoff.

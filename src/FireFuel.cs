@@ -20,7 +20,7 @@ namespace FenvoBex
 
         internal static bool IsAvailable
         {
-            // Always false in the shown code, so the panel never opens and BlocksInput is always
+            // Always false, so the panel never opens and BlocksInput is always
             // false.
             get { return false; }
         }

@@ -118,7 +118,7 @@ namespace FenvoBex {
             float contrast=float.NaN,colour=float.NaN;
             // Contrast is rounded to 0.01 and colour to 0.02 and ignored when negligible, so small
             // frame-to-frame darkness changes do not trigger a rebuild every frame.
-            if(Active&&IsGameCamera(__instance)){float vanilla=__instance.model.settings.basic.contrast,biased=NightLightingModel.Quantize(Contrast(vanilla),.01f);if(Mathf.Abs(biased-vanilla)>.005f)contrast=biased;float q=NightLightingModel.Quantize(DarkColourAmount,.02f);if(q>0f)colour=q;}
+            if(Active&&IsGameCamera(__instance)){float vanilla=__instance.model.settings.basic.contrast,biased=NightLightingModel.Quantize(Contrast(vanilla),.01f);if(Mathf.Abs(biased-vanilla)>.005f)contrast=biased;float quantizedColour=NightLightingModel.Quantize(DarkColourAmount,.02f);if(quantizedColour>0f)colour=quantizedColour;}
             // Forces the model to rebuild its lookup table only when the wanted contrast or colour
             // bias differs from what the last table was baked with; NaN means "no bias", and two
             // NaNs count as equal.
@@ -150,7 +150,7 @@ namespace FenvoBex {
             if(relaxedCurve!=null&&ReferenceEquals(relaxedSource,source)&&relaxedAmount==amount)return relaxedCurve;
             var keys=source.curve.keys;
             for(int i=0;i<keys.Length;++i){float v=keys[i].value,li=keys[i].inTangent,ri=keys[i].outTangent;NightLightingModel.RelaxDesaturationKey(ref v,ref li,ref ri,amount);keys[i].value=v;keys[i].inTangent=li;keys[i].outTangent=ri;}
-            relaxedCurve=new ColorGradingCurve(new AnimationCurve(keys),.5f,false,new Vector2(0f,1f));relaxedSource=source;relaxedAmount=amount;
+            relaxedCurve=new ColorGradingCurve(new AnimationCurve(keys),NightLightingModel.NeutralSaturation,false,new Vector2(0f,1f));relaxedSource=source;relaxedAmount=amount;
             return relaxedCurve;
         }
         /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using HarmonyLib;
 using UnityEngine;
+using FenvoBex.Lighting;
 
 namespace FenvoBex;
 
@@ -40,9 +41,9 @@ internal sealed class NightLightingPanel : MonoBehaviour
     // Brief cooldown after closing or collapsing during which input is still held back.
     private static float inputResume;
 
-    private static readonly int[] SignalDials = { 0, 1, 2, 3, 4 };
+    private static readonly int[] SignalDials = { NightLighting.DirectWeight, NightLighting.BrightPoint, NightLighting.DarkPoint, NightLighting.Smoothing, NightLighting.InteriorStrength };
 
-    private static readonly int[] LeverDials = { 5, 6, 7, 8 };
+    private static readonly int[] LeverDials = { NightLighting.AmbientBoost, NightLighting.NightContrast, NightLighting.DarkColour, NightLighting.NightExposure };
 
     internal static bool IsAvailable => false;
 
@@ -202,10 +203,10 @@ internal sealed class NightLightingPanel : MonoBehaviour
     private static string BuildReadout()
     {
         // A NaN darkness is shown as 0% rather than as "NaN".
-        var scene = float.IsNaN(NightLighting.Darkness) ? 0f : NightLighting.Darkness;
+        var darkness = float.IsNaN(NightLighting.Darkness) ? 0f : NightLighting.Darkness;
         // This is log2 of ambient relative to 0.278, so 0.278 reads 0 EV and 0.139 reads -1 EV.
         // The 1e-5 floor keeps a zero ambient from producing negative infinity.
-        var candleEv = Mathf.Log(Mathf.Max(NightLighting.VanillaAmbientLuminance, 1e-5f) / 0.278f, 2f);
+        var candleEv = Mathf.Log(Mathf.Max(NightLighting.VanillaAmbientLuminance, 1e-5f) / NightLightingModel.ReferenceAmbient, 2f);
         var contrast = NightLighting.Contrast(1.2f);
         var invariant = CultureInfo.InvariantCulture;
 
@@ -216,7 +217,7 @@ internal sealed class NightLightingPanel : MonoBehaviour
             "   Sun/moon  " + NightLighting.DirectLuminance.ToString("0.00", invariant) +
             (NightLighting.ShadowAware ? "  lit " + NightLighting.LitFraction.ToString("P0", invariant) : "") +
             "\nScene light  " + Ev(NightLighting.SceneEv) + "  →  darkness " + NightLighting.TargetDarkness.ToString("P0", invariant) +
-            "  (now " + scene.ToString("P0", invariant) + ")" +
+            "  (now " + darkness.ToString("P0", invariant) + ")" +
             "\nApplied  ambient ×" + NightLighting.AmbientGain.ToString("0.00", invariant) + "  contrast " + contrast.ToString("0.00", invariant) +
             "\n               exposure ×" + NightLighting.ExposureScale.ToString("0.00", invariant) + "  dark colour " + NightLighting.DarkColourAmount.ToString("P0", invariant);
     }
@@ -277,11 +278,11 @@ internal sealed class NightLightingPanel : MonoBehaviour
         GUI.Label(new Rect(14f, 84f, window.width - 28f, 92f), readoutText, readout);
 
         var viewer = new Rect(14f, 180f, window.width - 28f, window.height - 272f);
-        var all = SignalDials.Length + LeverDials.Length;
+        var dialCount = SignalDials.Length + LeverDials.Length;
         // Content height is 42 per dial plus 96 for the headings and toggle. With nine dials that
         // comes to 474.
         scroll = GUI.BeginScrollView(viewer, scroll,
-            new Rect(0f, 0f, window.width - 53f, all * 42f + 96f));
+            new Rect(0f, 0f, window.width - 53f, dialCount * 42f + 96f));
         var width = window.width - 57f;
         var y = 0f;
 

@@ -42,22 +42,22 @@ public sealed class ShipWindRingMesh : BaseMeshEffect
             for (var step = 0; step <= CircleSegments; step++)
             {
                 var angle = -180f + step;
-                var out45 = Mathf.Abs(angle);
+                var absAngle = Mathf.Abs(angle);
                 const float Shape = 30f;
                 // The warp works on the drawn angle only. Within 45 degrees of straight up, the
                 // angle is squeezed into 30. The remaining 135 degrees are spread over 150, so 90
                 // degrees maps to 80 and 180 stays at 180.
-                var arc = Mathf.Sign(angle) * (out45 <= 45f
-                    ? out45 * Shape / 45f
-                    : Shape + (out45 - 45f) * (180f - Shape) / 135f);
-                var toward = angle * Mathf.Deg2Rad;
-                var twist = arc * Mathf.Deg2Rad;
+                var arc = Mathf.Sign(angle) * (absAngle <= 45f
+                    ? absAngle * Shape / 45f
+                    : Shape + (absAngle - 45f) * (180f - Shape) / 135f);
+                var trueRadians = angle * Mathf.Deg2Rad;
+                var warpedRadians = arc * Mathf.Deg2Rad;
 
                 var vertex = corner;
-                vertex.position = center + new Vector3(Mathf.Sin(twist) * half.x, Mathf.Cos(twist) * half.y, 0f) * fraction;
+                vertex.position = center + new Vector3(Mathf.Sin(warpedRadians) * half.x, Mathf.Cos(warpedRadians) * half.y, 0f) * fraction;
                 // UVs use the unwarped angle, so the texture keeps its true radial layout while
                 // the shape bends.
-                vertex.uv0 = centerUv + new Vector4(Mathf.Sin(toward) * halfUv.x, Mathf.Cos(toward) * halfUv.y, 0f, 0f) * fraction;
+                vertex.uv0 = centerUv + new Vector4(Mathf.Sin(trueRadians) * halfUv.x, Mathf.Cos(trueRadians) * halfUv.y, 0f, 0f) * fraction;
                 mesh.AddVert(vertex);
 
                 if (ring == 0 || step == 0) continue;

@@ -73,8 +73,8 @@ namespace FenvoBex.FireFuel
 			// Other fuels always recolour. Wood recolours only when its hue, saturation or core
 			// whiteness differ from the defaults.
 			if (kind != WoodFuel.Wood) return true;
-			float[] d = Defaults(kind);
-			return !Mathf.Approximately(Get(kind, 0), d[0]) || !Mathf.Approximately(Get(kind, 1), d[1]) || !Mathf.Approximately(Get(kind, 3), d[3]);
+			float[] defaults = Defaults(kind);
+			return !Mathf.Approximately(Get(kind, 0), defaults[0]) || !Mathf.Approximately(Get(kind, 1), defaults[1]) || !Mathf.Approximately(Get(kind, 3), defaults[3]);
 		}
 		/// <summary>
 		/// The key covers only the dials used by material variants (hue, saturation, brightness,

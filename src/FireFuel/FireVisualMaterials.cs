@@ -99,9 +99,8 @@ namespace FenvoBex.FireFuel
 			// additive shader. Its absence fails the whole apply.
 			if (flame && FireTuning.Recolor(kind) && source.shader.name == "Custom/Gradient Mapped Particle (Unlit)")
 			{
-				Shader shader = additiveShader;
-				if (shader == null) throw new InvalidOperationException("Additive flame shader unavailable.");
-				rendered.shader = shader;
+				if (additiveShader == null) throw new InvalidOperationException("Additive flame shader unavailable.");
+				rendered.shader = additiveShader;
 				rendered.SetColor("_TintColor", Color.white);
 			}
 			if (flame)
